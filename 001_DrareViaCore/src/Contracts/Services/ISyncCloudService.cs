@@ -1,0 +1,13 @@
+using System.Threading.Tasks;
+using CommonLibrary.Exceptions;
+
+namespace DrareVia.Core.Contracts.Services
+{
+    public interface ISyncCloudService
+    {
+        /// <summary>
+        /// Returns a Result instead of throwing on failure.
+        /// </summary>
+        Task<Result> SyncUserDataAsync();
+    }
+}

@@ -1,0 +1,40 @@
+using DrareVia.Core;
+using DrareVia.Core.Contracts.Persistence;
+using DrareVia.Core.Contracts.Repositories;
+using DrareVia.Core.Models;
+using DrareVia.Core.Ralrevia.RalreviaHelper;
+
+namespace DrareVia.Core.Repositories
+{
+	/// <summary>
+	/// Reads answer text for a question, keyed by aircraft for built-in aircraft only.
+	/// </summary>
+	public class AnswerRepository : IAnswerRepository
+	{
+		private IDSPersistence persistence;
+
+		public AnswerRepository(IDSPersistence persistence)
+		{
+			this.persistence = persistence;
+		}
+
+		public string GetAnswerTextByQuestionId(int questionId, int aircraftId)
+		{
+			string whereClause;
+
+			// Ids of 1000 and up are custom aircraft with no rows of their own, so any aircraft's
+			// answer is taken; GROUP BY collapses identical texts, and GetScalar returns the first
+			// one.
+			if (aircraftId < 1000)
+			{
+				whereClause = string.Format("SELECT ZANSWERTEXT FROM ZQUESTIONSAIRS WHERE ZQUESTIONID={0} AND ZAIRCRAFTID ={1} GROUP BY ZANSWERTEXT", questionId, aircraftId);
+			}
+			else
+			{
+				whereClause = string.Format("SELECT ZANSWERTEXT FROM ZQUESTIONSAIRS WHERE ZQUESTIONID={0} GROUP BY ZANSWERTEXT", questionId);
+			}
+
+			return persistence.GetScalar<string>(whereClause);
+		}
+	}
+}

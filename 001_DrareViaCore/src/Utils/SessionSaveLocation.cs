@@ -1,0 +1,11 @@
+namespace DrareVia.Core.Utils
+{
+    public enum SessionSaveLocation
+    {
+        /// <summary>
+        /// Where a session is stored.
+        /// </summary>
+        Local,
+        Cloud
+    }
+}

@@ -1,0 +1,12 @@
+namespace DrareVia.Core.Utils
+{
+    public enum ShowAnswerVariant
+    {
+        /// <summary>
+        /// When an answer is revealed.
+        /// </summary>
+        AfterClick,
+        Immediately,
+        AfterDelay
+    }
+}

@@ -1,0 +1,11 @@
+namespace DrareVia.Core.Utils
+{
+    public enum Speed
+    {
+        /// <summary>
+        /// The unit a speed is given in.
+        /// </summary>
+        Knots,
+        Mph
+    }
+}
