@@ -9,7 +9,9 @@ using DrareVia.Core.Persistence;
 using DrareVia.Core.Persistence.Validation;
 using DrareVia.Core.Repositories;
 using DrareVia.Core.Services;
+using DrareVia.Core.Unlock;
 using DrareVia.Core.Utils;
+using DrareVia.Win.Helpers;
 using TinyIoC;
 
 namespace DrareVia.Core.IntegrationTests
@@ -41,7 +43,7 @@ namespace DrareVia.Core.IntegrationTests
             TinyIoCContainer.Current.Register<ISettingsRepository, SettingsRepository>(settingsRepository);
 
             // Built before Connect; the database is only attached after all services exist.
-            var dataManager = new DataManager(applicationData, dsPersistence, settingsRepository, TargetPlatform.Undefined);
+            var dataManager = new DataManager(applicationData, dsPersistence, settingsRepository, TargetPlatform.Other);
             TinyIoCContainer.Current.Register<DataManager>(dataManager);
 
             var aircraftRepository = new AircraftRepository(dsPersistence, settingsRepository);
@@ -52,6 +54,10 @@ namespace DrareVia.Core.IntegrationTests
 
             var groupRepository = new GroupRepository(dsPersistence, applicationData);
             TinyIoCContainer.Current.Register<IGroupRepository, GroupRepository>(groupRepository);
+
+            // The repositories resolve the unlock state from the container.
+            var unlockService = new UnlockService(new RegistryConfettiRepository(), groupRepository, settingsRepository);
+            TinyIoCContainer.Current.Register<IUnlockService, UnlockService>(unlockService);
 
             // The variable, question and answer repositories are not registered and are only
             // reachable through the services that receive them.

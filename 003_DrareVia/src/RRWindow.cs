@@ -14,7 +14,6 @@ using DrareVia.Win.Properties;
 using DrareVia.Core;
 using DrareVia.Core.Contracts.Repositories;
 using DrareVia.Core.Contracts.Services;
-using CommonLibrary.Common;
 using DrareVia.Core.Ralrevia;
 using CommonLibrary.Network;
 

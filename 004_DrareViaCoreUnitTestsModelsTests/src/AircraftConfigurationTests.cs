@@ -16,7 +16,7 @@ namespace DrareVia.Core.UnitTests.ModelsTests
             var model = new AircraftConfiguration
             {
                 VX = "120",
-                KNOTS = Speed.MPH,
+                KNOTS = Speed.Mph,
             };
             // Setting KNOTS to MPH after VX converts the stored value; 120 knots times about 1.15
             // rounds to 138 mph.
@@ -29,7 +29,7 @@ namespace DrareVia.Core.UnitTests.ModelsTests
             var model1 = new AircraftConfiguration
             {
                 VX = "120k",
-                KNOTS = Speed.MPH,
+                KNOTS = Speed.Mph,
             };
             // Trailing non-numeric characters are ignored, so "120k" is read as 120 and gives the
             // same 138 as a clean number.
@@ -38,7 +38,7 @@ namespace DrareVia.Core.UnitTests.ModelsTests
             var model2 = new AircraftConfiguration
             {
                 VX = "120 - 120",
-                KNOTS = Speed.MPH,
+                KNOTS = Speed.Mph,
             };
             // A range converts each end on its own and drops the spaces around the dash, so "120 -
             // 120" becomes "138-138".
@@ -47,7 +47,7 @@ namespace DrareVia.Core.UnitTests.ModelsTests
             var model3 = new AircraftConfiguration
             {
                 VX = "120.0 - 120.0",
-                KNOTS = Speed.MPH,
+                KNOTS = Speed.Mph,
             };
             // Decimal input still yields whole-number output, since "120.0" ends converted as 138
             // with no fraction.
@@ -60,7 +60,7 @@ namespace DrareVia.Core.UnitTests.ModelsTests
             var model = new AircraftConfiguration
             {
                 VX = "120",
-                KNOTS = Speed.KNOTS
+                KNOTS = Speed.Knots
             };
             // Keeping the unit at KNOTS leaves VX exactly as entered, with no rounding or
             // reformatting.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CommonLibrary.DataAccess;
 using Polly;
 using DrareVia.Core.Contracts.Persistence;
 using File = CommonLibrary.FileSystem.DSFile;

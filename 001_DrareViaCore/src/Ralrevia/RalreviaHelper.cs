@@ -1,4 +1,3 @@
-using CommonLibrary.Contracts;
 using CommonLibrary.Extensions;
 using CommonLibrary.FileSystem;
 using DrareVia.Core.Contracts.Persistence;

@@ -36,7 +36,7 @@ namespace DrareVia.Core.Repositories
             // Every listed key must be present, or the dictionary indexer throws
             // KeyNotFoundException.
             return new AircraftConfiguration() {
-                KNOTS = acDictionary["KNOTS"] == "1" ? Speed.Knots : Speed.MilesPerHour,
+                KNOTS = acDictionary["KNOTS"] == "1" ? Speed.Knots : Speed.Mph,
                 ME = acDictionary["ME"] == "1",
                 FLAPS = acDictionary["FLAPS"] == "1",
                 RG = acDictionary["RG"] == "1",

@@ -6,7 +6,7 @@ using DrareVia.Core;
 using DrareVia.Core.Contracts.Persistence;
 using DrareVia.Core.Contracts.Repositories;
 using DrareVia.Core.Models;
-using DrareVia.Core.Ralrevia.RalreviaHelper;
+using static DrareVia.Core.Ralrevia.RalreviaHelper;
 using SQLite;
 
 namespace DrareVia.Core.Repositories

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using CommonLibrary.Extensions;
-using DrareVia.Core.Constants;
 using DrareVia.Core.Contracts.Persistence;
 using DrareVia.Core.Contracts.Repositories;
 using DrareVia.Core.Models;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json;
-using DrareVia.Core.Constants;
 using DrareVia.Core.Contracts.Persistence;
 using DrareVia.Core.Contracts.Repositories;
 

@@ -5,7 +5,7 @@ using CommonLibrary.Network;
 using Polly;
 using DrareVia.Core.Contracts.Repositories;
 using DrareVia.Core.Contracts.Services;
-using DrareVia.Core.Ralrevia.RalreviaHelper;
+using static DrareVia.Core.Ralrevia.RalreviaHelper;
 using DrareVia.Core.Unlock;
 using DrareVia.Core.Utils;
 using System;

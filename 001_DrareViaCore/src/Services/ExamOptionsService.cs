@@ -1,7 +1,7 @@
 using CommonLibrary.Exceptions;
 using DrareVia.Core.Contracts.Repositories;
 using DrareVia.Core.Models;
-using DrareVia.Core.Ralrevia.RalreviaHelper;
+using static DrareVia.Core.Ralrevia.RalreviaHelper;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -89,7 +89,7 @@ namespace DrareVia.Core.Services
             if (HasNextQuestion)
             {
                 // Endless mode wraps to the start instead of running past the end of the list.
-                if ((session.AskQuestionVariant == AskQuestionVariant.RandomEndless && session.Position >= QuestionsCount))
+                if ((session.AskQuestionVariant == AskQuestionVariant.Continously && session.Position >= QuestionsCount))
                     session.Position = 0;
 
                 CurrentQuestion = questions[session.Position++];
@@ -125,7 +125,7 @@ namespace DrareVia.Core.Services
                 session.Position = currentIndex - 1;
 
                 // In endless mode, stepping back from the first question wraps to the last.
-                if ((session.AskQuestionVariant == AskQuestionVariant.RandomEndless && session.Position < 0))
+                if ((session.AskQuestionVariant == AskQuestionVariant.Continously && session.Position < 0))
                     session.Position = QuestionsCount - 1;
 
                 if (session.Position >= 0 && session.Position < questions.Count)
@@ -181,7 +181,7 @@ namespace DrareVia.Core.Services
             if (flagQuestionRepository.IsQuestionFlagged(CurrentQuestion.Id))
                 sb.Append(questionFlaggedHtmlTemplate);
 
-            if (session.AnswerRenderVariant == AnswerRenderVariant.AfterQuestion)
+            if (session.AnswerRenderVariant == AnswerRenderVariant.QuestionAnswer)
             {
                 sb.Append(GetCurrentQuestionHtml());
                 sb.Append("<br/>"); // it so that the <i> and so lower display flex come down a little
@@ -219,7 +219,7 @@ namespace DrareVia.Core.Services
         {
             get
             {
-                if (session.AskQuestionVariant == AskQuestionVariant.RandomEndless)
+                if (session.AskQuestionVariant == AskQuestionVariant.Continously)
                     return true;
 
                 return session.Position < QuestionsCount;
@@ -230,7 +230,7 @@ namespace DrareVia.Core.Services
         {
             get 
             {
-                if (session.AskQuestionVariant == AskQuestionVariant.RandomEndless)
+                if (session.AskQuestionVariant == AskQuestionVariant.Continously)
                     return true;
 
                 // Position is one past the current question, so a value above 1 means the current
@@ -258,7 +258,7 @@ namespace DrareVia.Core.Services
             {
                 sb.Append("<div class='space-tip' style='display: table;margin: 0 auto;background-color:#388E3C; font-weight:bold; color:white; padding: 5px 20px; text-align: center; border-radius:3px; margin-top:10px'>");
 
-                if (session.AnswerRenderVariant == AnswerRenderVariant.AfterQuestion)
+                if (session.AnswerRenderVariant == AnswerRenderVariant.QuestionAnswer)
                     sb.Append("Press " + NextActionString() + " to show the answer. Answer will appear below the question.");
                 else
                     sb.Append("Press " + NextActionString() + " to show the answer.");

@@ -2,10 +2,8 @@ using CommonLibrary;
 using CommonLibrary.Compression;
 using CommonLibrary.Exceptions;
 using CommonLibrary.Extensions;
-using CommonLibrary.Files;
 using CommonLibrary.FileSystem;
 using CommonLibrary.Network;
-using CommonLibrary.Services;
 using DrareVia.Core.Contracts.Persistence;
 using DrareVia.Core.Contracts.Services;
 using DrareVia.Core.Utils;
@@ -14,7 +12,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
-using TelemetryLibrary;
 
 namespace DrareVia.Core.Services
 {

@@ -1,7 +1,7 @@
 using System;
 using DrareVia.Core.Contracts.Repositories;
 using DrareVia.Core.Ralrevia;
-using DrareVia.Core.Ralrevia.RalreviaHelper;
+using static DrareVia.Core.Ralrevia.RalreviaHelper;
 
 namespace DrareVia.Core.Network.Update
 {

@@ -1,9 +1,7 @@
 using CommonLibrary.FileSystem;
 using DrareVia.Common.Desktop.Helpers;
-using DrareVia.Common.Desktop.Services;
 using DrareVia.Core;
 using DrareVia.Core.Contracts.Repositories;
-using DrareVia.Core.Data.Contracts;
 using DrareVia.Core.Models;
 using DrareVia.Core.Network;
 using DrareVia.Core.Network.Update;

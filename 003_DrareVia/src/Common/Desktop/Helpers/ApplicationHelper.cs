@@ -44,7 +44,7 @@ namespace DrareVia.Common.Desktop.Helpers
             var settingsRepository = new SettingsRepository(persistence);
             TinyIoCContainer.Current.Register<ISettingsRepository, SettingsRepository>(settingsRepository);
 
-            var dataManager = new DrareViaDataManager(appData, persistence, settingsRepository, TargetPlatform.Windows);
+            var dataManager = new DrareViaDataManager(appData, persistence, settingsRepository, TargetPlatform.Other);
             TinyIoCContainer.Current.Register(dataManager);
 
             var aircraftRepository = new AircraftRepository(persistence, settingsRepository);

@@ -1,5 +1,4 @@
 using CommonLibrary.FileSystem;
-using DrareVia.Common.Desktop.Services;
 using System.IO;
 
 namespace DrareVia.Common.Desktop.Helpers

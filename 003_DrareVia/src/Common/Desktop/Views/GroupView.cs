@@ -34,7 +34,7 @@ namespace DrareVia.Common.Desktop.Views
         /// <summary>
         /// With no type set, completion messages follow the automatic-update wording.
         /// </summary>
-        private UpdateType updateType = UpdateType.UpdateAutomatic;
+        private UpdateType updateType = UpdateType.Update;
         public int[] UpdateGroupIds { set => updateGroupIds = value; }
         public UpdateType UpdateType { set => updateType = value; }
 
@@ -366,7 +366,7 @@ namespace DrareVia.Common.Desktop.Views
                             title = "Install complete!";
                             message = TextConstants.TEST_GROUP_SUCCESFULLY_INSTALLED;
                             break;
-                        case UpdateType.UpdateAutomatic:
+                        case UpdateType.Update:
                             if (updateTask.IsUpToDate)
                             {
                                 title = "Up to date!";

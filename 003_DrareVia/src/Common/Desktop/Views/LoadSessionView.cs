@@ -1,7 +1,6 @@
 using CommonLibrary.Exceptions;
 using CommonLibrary.Extensions;
 using DSWebAppFramework.Common;
-using DrareVia.Common.Mobile.Commands.Session;
 using DrareVia.Core.Contracts.Services;
 using DrareVia.Core.ViewModels;
 using DrareVia.Core.Ralrevia;

@@ -1,12 +1,9 @@
 using DSWebAppFramework.Common;
 using DrareVia.Core.Contracts.Services;
-using DrareVia.Common.Mobile.Commands.Session;
 using DrareVia.Core.Contracts.Repositories;
-using DrareVia.Core.Messages;
 using DrareVia.Core.Ralrevia;
 using TinyIoC;
 using CommonLibrary.Extensions;
-using DrareVia.Core.Ralrevia.Telemetry;
 using System.Linq;
 using DrareVia.Core.Unlock;
 

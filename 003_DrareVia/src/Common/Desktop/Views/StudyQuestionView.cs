@@ -68,7 +68,7 @@ namespace DrareVia.Common.Desktop.Views
         private void ShowNextQuestion()
         {
             if (!studyService.HasNextQuestion
-                && session.AskQuestionVariant == AskQuestionVariant.AtLeastOnce)
+                && session.AskQuestionVariant == AskQuestionVariant.UntilSeenEachQuestionOnce)
             {
                 ShowMessage("DrareVia", RalreviaHelper.TextConstants.AT_LEAST_ONCE_CONGRATULATION, "Close");
                 return;
@@ -123,7 +123,7 @@ namespace DrareVia.Common.Desktop.Views
         /// </summary>
         private void RenderQuestion(string questionHtml)
         {
-            if (session.ShowAnswerVariant == ShowAnswerVariant.After && !studyService.IsAnswerRendered)
+            if (session.ShowAnswerVariant == ShowAnswerVariant.AfterDelay && !studyService.IsAnswerRendered)
             {
                 SetAnswerTimer();
             }
@@ -242,7 +242,7 @@ namespace DrareVia.Common.Desktop.Views
         /// </summary>
         public void StudyQuestionView_SpaceClicked()
         {
-            if (session.ShowAnswerVariant == ShowAnswerVariant.No)
+            if (session.ShowAnswerVariant == ShowAnswerVariant.AfterClick)
             {
                 ShowAnswerKeyPress();
                 return;
@@ -285,9 +285,9 @@ namespace DrareVia.Common.Desktop.Views
         /// </summary>
         public void StudyQuestionView_SwitchQuestionAnswer()
         {
-            session.AnswerRenderVariant = session.AnswerRenderVariant == AnswerRenderVariant.Question
-                ? AnswerRenderVariant.Answer
-                : AnswerRenderVariant.Question;
+            session.AnswerRenderVariant = session.AnswerRenderVariant == AnswerRenderVariant.QuestionAnswer
+                ? AnswerRenderVariant.AnswerQuestion
+                : AnswerRenderVariant.QuestionAnswer;
 
             if (studyService.IsAnswerRendered)
             {
