@@ -148,7 +148,7 @@ namespace DSWebAppFramework
             if (!isCloseAllowed && e.CloseReason == CloseReason.UserClosing)
             {
                 e.Cancel = true;
-                BeginInvoke(new Action(() => Closing?.Invoke(this, EventArgs.Empty)));
+                InvokeOnMainThread(() => Closing?.Invoke(this, EventArgs.Empty));
             }
             base.OnFormClosing(e);
         }
@@ -183,6 +183,7 @@ namespace DSWebAppFramework.Common
     {
         private readonly DSWindow window;
         private readonly List<DSFunctionalComponent> components = new List<DSFunctionalComponent>();
+        private readonly List<DSView> views = new List<DSView>();
 
         internal DSBaseWindow(DSWindow window)
         {
@@ -192,6 +193,26 @@ namespace DSWebAppFramework.Common
         public DSView CurrentView { get; private set; }
 
         public IList<DSFunctionalComponent> Components => components.ToList();
+
+        /// <summary>
+        /// The views on screen, in the order they were shown.
+        /// </summary>
+        public IList<DSView> Views
+        {
+            get { lock (views) { return views.ToList(); } }
+        }
+
+        private void SetShown(DSView view, bool isShown)
+        {
+            lock (views)
+            {
+                views.Remove(view);
+                if (isShown)
+                {
+                    views.Add(view);
+                }
+            }
+        }
 
         public void RegisterFunctionalComponent(DSFunctionalComponent component)
         {
@@ -203,6 +224,11 @@ namespace DSWebAppFramework.Common
 
         void IDSWindowHost.ShowFullscreen(DSView view)
         {
+            if (CurrentView != null)
+            {
+                SetShown(CurrentView, false);
+            }
+            SetShown(view, true);
             CurrentView = view;
             window.Ui(() =>
             {
@@ -213,6 +239,7 @@ namespace DSWebAppFramework.Common
 
         void IDSWindowHost.ShowModal(DSView view, int width, int height)
         {
+            SetShown(view, true);
             window.Ui(() =>
             {
                 var form = new DSModalForm(view) { ClientSize = new Size(width, height), Text = view.GetType().Name };
@@ -222,6 +249,7 @@ namespace DSWebAppFramework.Common
 
         void IDSWindowHost.CloseView(DSView view)
         {
+            SetShown(view, false);
             window.Ui(() =>
             {
                 if (view.Surface?.FindForm() is DSModalForm form)

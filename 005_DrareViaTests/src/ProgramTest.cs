@@ -1,0 +1,122 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using NUnit.Framework;
+using DSWebAppFramework.Common;
+using DrareVia.Common.Desktop.Views;
+using DrareVia.Core.Contracts.Persistence;
+using TinyIoC;
+
+namespace DrareVia.Tests
+{
+    /// <summary>
+    /// Each test starts the program afresh, as on a first start: the data folder is removed, the main
+    /// window is built (ApplicationHelper.StartUp) and shown, which shows the main menu.
+    /// </summary>
+    public abstract class ProgramTest
+    {
+        protected RRWindow Window { get; private set; }
+        protected MenuView Menu { get; private set; }
+
+        [SetUp]
+        public void StartProgram()
+        {
+            // The views' awaits then go on on the thread pool, as no message loop runs here.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            var dataFolder = Path.Combine(DSResources.BaseDataPath, "Raldavia Software");
+            if (Directory.Exists(dataFolder))
+            {
+                Directory.Delete(dataFolder, true);
+            }
+            var settings = (ApplicationSettingsBase)typeof(RRWindow).Assembly.GetType("DrareVia.Win.Properties.Settings").GetProperty("Default").GetValue(null);
+            settings["GroupName"] = "OPR";
+            Start();
+        }
+
+        /// <summary>
+        /// Builds the main window and raises its Loading, as showing it does.
+        /// </summary>
+        protected void Start()
+        {
+            Window = new RRWindow();
+            typeof(Form).GetMethod("OnShown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Window, new object[] { EventArgs.Empty });
+            Menu = (MenuView)RRWindow.ViewManager.CurrentView;
+        }
+
+        protected static T Resolve<T>() where T : class
+        {
+            return TinyIoCContainer.Current.Resolve<T>();
+        }
+
+        /// <summary>
+        /// Rows of the user database, or of the content database with context "_DEFAULT_".
+        /// </summary>
+        protected static SQLite.DSGenericRecordList Query(string sql, string context = "USER")
+        {
+            return Resolve<IDSPersistence>().Context[context].RunQuery(sql);
+        }
+
+        /// <summary>
+        /// Opens exam options, takes questions in order by subject from every chapter of the test,
+        /// lets the caller set more options, and presses Next.
+        /// </summary>
+        protected StudyQuestionView StartStudy(Action<ExamOptionsView> setOptions = null)
+        {
+            Menu.MenuView_ExamOptions();
+            var options = View<ExamOptionsView>();
+            options.ExamOptionsView_QuestionOrderChanged(1);
+            options.ExamOptionsView_SelectAll();
+            setOptions?.Invoke(options);
+            options.ExamOptionsView_Next();
+            return (StudyQuestionView)RRWindow.ViewManager.CurrentView;
+        }
+
+        protected static string Html(DSView view)
+        {
+            return (string)Last(view, "studyQuestionView_RenderQuestion")["htmlText"];
+        }
+
+        /// <summary>
+        /// The open view of the type, the one shown last.
+        /// </summary>
+        protected static T View<T>() where T : DSView
+        {
+            return RRWindow.ViewManager.Views().OfType<T>().Last();
+        }
+
+        protected static DSLogEntry Last(DSView view, string name)
+        {
+            return view.Log.Last(e => e.Name == name);
+        }
+
+        /// <summary>
+        /// Waits for the view to send its count-th entry of that name, as its async handlers go on
+        /// in the background.
+        /// </summary>
+        protected static DSLogEntry WaitFor(DSView view, string name, int count = 1, int seconds = 60)
+        {
+            var deadline = DateTime.Now.AddSeconds(seconds);
+            while (view.Log.Count(e => e.Name == name) < count)
+            {
+                if (DateTime.Now > deadline)
+                {
+                    Assert.Fail($"{view.GetType().Name} sent no {name}; it sent:\n" + string.Join("\n", view.Log));
+                }
+                Thread.Sleep(50);
+            }
+            return view.Log.Where(e => e.Name == name).ElementAt(count - 1);
+        }
+    }
+
+    internal static class ViewManagerExtensions
+    {
+        public static System.Collections.Generic.IList<DSView> Views(this IDSWindowController viewManager)
+        {
+            return ((DSBaseWindow)viewManager).Views;
+        }
+    }
+}
