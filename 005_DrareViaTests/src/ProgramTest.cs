@@ -38,6 +38,21 @@ namespace DrareVia.Tests
         }
 
         /// <summary>
+        /// Lets the views' background work (sync, error reports, updates) end before the next test
+        /// removes the data folder.
+        /// </summary>
+        [TearDown]
+        public void WaitForBackgroundWork()
+        {
+            var deadline = DateTime.Now.AddSeconds(30);
+            while (RRWindow.ViewManager.Views().Any(v => v.Log.Count(e => e.Name == "ShowProgressDialog") > v.Log.Count(e => e.Name == "HideProgressDialog"))
+                && DateTime.Now < deadline)
+            {
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>
         /// Builds the main window and raises its Loading, as showing it does.
         /// </summary>
         protected void Start()
@@ -62,10 +77,16 @@ namespace DrareVia.Tests
 
         /// <summary>
         /// Opens exam options, takes questions in order by subject from every chapter of the test,
-        /// lets the caller set more options, and presses Next.
+        /// lets the caller set more options, and presses Next; a study session already open is left
+        /// for the main menu first.
         /// </summary>
         protected StudyQuestionView StartStudy(Action<ExamOptionsView> setOptions = null)
         {
+            if (RRWindow.ViewManager.CurrentView is StudyQuestionView study)
+            {
+                study.StudyQuestionView_ExitDialogCallback(0);
+                Menu = (MenuView)RRWindow.ViewManager.CurrentView;
+            }
             Menu.MenuView_ExamOptions();
             var options = View<ExamOptionsView>();
             options.ExamOptionsView_QuestionOrderChanged(1);
