@@ -8,6 +8,7 @@ command -v mono >/dev/null || missing+=(mono-complete)
 command -v xvfb-run >/dev/null || missing+=(xvfb)
 command -v xauth >/dev/null || missing+=(xauth)
 command -v sqlite3 >/dev/null || missing+=(sqlite3)
+command -v xdotool >/dev/null || missing+=(xdotool)
 if ((${#missing[@]})); then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${missing[@]}" >/dev/null

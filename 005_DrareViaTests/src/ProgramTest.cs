@@ -109,6 +109,22 @@ namespace DrareVia.Tests
             return RRWindow.ViewManager.Views().OfType<T>().Last();
         }
 
+        /// <summary>
+        /// The open view of that class name, for the views the program keeps internal.
+        /// </summary>
+        protected static DSView View(string className)
+        {
+            return RRWindow.ViewManager.Views().Last(v => v.GetType().Name == className);
+        }
+
+        /// <summary>
+        /// Calls a view's method by name, as its page does.
+        /// </summary>
+        protected static void Call(DSView view, string method, params object[] arguments)
+        {
+            view.GetType().GetMethod(method).Invoke(view, arguments);
+        }
+
         protected static DSLogEntry Last(DSView view, string name)
         {
             return view.Log.Last(e => e.Name == name);

@@ -114,7 +114,7 @@ namespace DrareVia.Tests
                 "studyQuestionView_ShowAnswerKeyPress", "studyQuestionView_NextQuestionKeyPress", "studyQuestionView_PreviousQuestionKeyPress" }));
 
             study.StudyQuestionView_ShowHelp();
-            Assert.That(Last(RRWindow.ViewManager.Views().Last(), "helpView_Initialize")["title"], Is.EqualTo("How to use the app"));
+            Assert.That(Last(View("HelpView"), "helpView_Initialize")["title"], Is.EqualTo("How to use the app"));
         }
 
         [Test]
