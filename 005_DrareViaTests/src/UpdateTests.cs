@@ -78,6 +78,8 @@ namespace DrareVia.Tests
             Assert.That((string)confirmation["text"], Does.Contain("<div>Private Pilot</div>"));
             confirmation.Answer(1);
             Assert.That(WaitFor(groups, "ShowMessage")["title"], Is.EqualTo("Update complete!"));
+            var listed = JArray.Parse((string)Last(groups, "groupView_UpdateGroupsList")["groups"]);
+            Assert.That((bool)listed.Single(g => (string)g["abbreviation"] == "OPR")["isUpToDate"], Is.True);
 
             Assert.That(Resolve<ISettingsRepository>().DateOfRelease, Is.EqualTo(new DateTime(2026, 6, 1)));
             Assert.That(Query("SELECT ZQUESTIONID FROM ZQUESTIONS WHERE ZQUESTIONID IN (61, 160)", "_DEFAULT_").Select(r => r["ZQUESTIONID"]), Is.EqualTo(new[] { 160L }));

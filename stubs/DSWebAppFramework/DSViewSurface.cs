@@ -30,7 +30,7 @@ namespace DSWebAppFramework.Common
             var prefix = view.GetType().Name + "_";
             foreach (var method in view.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name.StartsWith(prefix)))
             {
-                var button = new Button { Text = method.Name.Substring(prefix.Length), AutoSize = true };
+                var button = new PageButton { Text = method.Name.Substring(prefix.Length), AutoSize = true };
                 button.Click += (s, e) => Invoke(method);
                 buttons.Controls.Add(button);
             }
@@ -96,7 +96,7 @@ namespace DSWebAppFramework.Common
             for (var i = 0; i < entry.Buttons.Length; i++)
             {
                 var index = i;
-                var button = new Button { Text = entry.Buttons[i], AutoSize = true, Enabled = agree == null || i != entry.AgreeButtonIndex };
+                var button = new PageButton { Text = entry.Buttons[i], AutoSize = true, Enabled = agree == null || i != entry.AgreeButtonIndex };
                 if (!button.Enabled)
                 {
                     agree.CheckedChanged += (s, e) => button.Enabled = agree.Checked;
@@ -123,6 +123,17 @@ namespace DSWebAppFramework.Common
             }
             view.KeyDown((int)(keyData & Keys.KeyCode));
             return true;
+        }
+    }
+
+    /// <summary>
+    /// A button that never takes the focus, so Enter and Space always reach the view's KeyDown.
+    /// </summary>
+    internal class PageButton : Button
+    {
+        public PageButton()
+        {
+            SetStyle(ControlStyles.Selectable, false);
         }
     }
 

@@ -124,7 +124,7 @@ namespace DSWebAppFramework
         {
             foreach (var method in component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
             {
-                var button = new Button { Text = method.Name, AutoSize = true };
+                var button = new PageButton { Text = method.Name, AutoSize = true };
                 button.Click += (s, e) =>
                 {
                     var arguments = ArgumentPrompt.Ask(this, method);
@@ -242,7 +242,8 @@ namespace DSWebAppFramework.Common
             SetShown(view, true);
             window.Ui(() =>
             {
-                var form = new DSModalForm(view) { ClientSize = new Size(width, height), Text = view.GetType().Name };
+                var form = new DSModalForm(view) { ClientSize = new Size(width, height), Text = view.GetType().Name, StartPosition = FormStartPosition.Manual };
+                form.Location = new Point(window.Left + Math.Max(0, (window.Width - form.Width) / 2), window.Top + Math.Max(0, (window.Height - form.Height) / 2));
                 form.Show(window);
             });
         }
