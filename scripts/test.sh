@@ -7,8 +7,9 @@ NUNIT="$(dotnet nuget locals global-packages --list | sed 's/^global-packages: /
 export HOME="$RUN/home" XDG_DATA_HOME="$RUN/home/.local/share" XDG_CONFIG_HOME="$RUN/home/.config"
 mkdir -p "$HOME"
 
+start_display
 status=0
-xvfb-run -a -s "-screen 0 1400x1000x24" mono "$NUNIT" --noheader --result="$RUN/TestResult.xml" \
+mono "$NUNIT" --noheader --result="$RUN/TestResult.xml" \
   004_DrareViaCoreUnitTestsModelsTests/bin/Debug/DrareVia.Core.UnitTests.dll \
   002_DrareViaCoreIntegrationTests/bin/Debug/DrareVia.Core.IntegrationTests.dll \
   005_DrareViaTests/bin/Debug/DrareVia.Tests.dll || status=$?
