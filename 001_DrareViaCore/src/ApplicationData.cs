@@ -38,7 +38,7 @@ namespace DrareVia.Core
         /// <summary>
         /// A file written into the data folder needs nothing more on this platform.
         /// </summary>
-        public virtual void SpecialTreatmentForFileCreatedInDataFolder(string path)
+        public void SpecialTreatmentForFileCreatedInDataFolder(string path)
         {
         }
     }

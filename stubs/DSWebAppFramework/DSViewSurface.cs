@@ -4,6 +4,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 
 namespace DSWebAppFramework.Common
@@ -42,9 +43,23 @@ namespace DSWebAppFramework.Common
             Sync();
         }
 
+        /// <summary>
+        /// An argument that does not convert is reported in the log; what the method throws goes on
+        /// to the program's own handlers, as from any event of the window.
+        /// </summary>
         private void Invoke(MethodInfo method)
         {
-            var arguments = ArgumentPrompt.Ask(FindForm(), method);
+            object[] arguments;
+            try
+            {
+                arguments = ArgumentPrompt.Ask(FindForm(), method);
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
+            {
+                logBox.AppendText("Not a valid argument: " + e.Message + Environment.NewLine);
+                return;
+            }
+
             try
             {
                 if (arguments != null)
@@ -54,7 +69,7 @@ namespace DSWebAppFramework.Common
             }
             catch (TargetInvocationException e)
             {
-                logBox.AppendText("Error: " + e.InnerException.Message + Environment.NewLine);
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
             }
         }
 
