@@ -44,12 +44,7 @@ namespace DrareVia.Tests
         [TearDown]
         public void WaitForBackgroundWork()
         {
-            var deadline = DateTime.Now.AddSeconds(30);
-            while (RRWindow.ViewManager.Views().Any(v => v.Log.Count(e => e.Name == "ShowProgressDialog") > v.Log.Count(e => e.Name == "HideProgressDialog"))
-                && DateTime.Now < deadline)
-            {
-                Thread.Sleep(50);
-            }
+            WaitUntil(() => RRWindow.ViewManager.Views().All(v => v.Log.Count(e => e.Name == "ShowProgressDialog") <= v.Log.Count(e => e.Name == "HideProgressDialog")), 30);
         }
 
         /// <summary>
@@ -136,16 +131,21 @@ namespace DrareVia.Tests
         /// </summary>
         protected static DSLogEntry WaitFor(DSView view, string name, int count = 1, int seconds = 60)
         {
-            var deadline = DateTime.Now.AddSeconds(seconds);
-            while (view.Log.Count(e => e.Name == name) < count)
+            if (!WaitUntil(() => view.Log.Count(e => e.Name == name) >= count, seconds))
             {
-                if (DateTime.Now > deadline)
-                {
-                    Assert.Fail($"{view.GetType().Name} sent no {name}; it sent:\n" + string.Join("\n", view.Log));
-                }
-                Thread.Sleep(50);
+                Assert.Fail($"{view.GetType().Name} sent no {name}; it sent:\n" + string.Join("\n", view.Log));
             }
             return view.Log.Where(e => e.Name == name).ElementAt(count - 1);
+        }
+
+        protected static bool WaitUntil(Func<bool> condition, int seconds = 60)
+        {
+            var deadline = DateTime.Now.AddSeconds(seconds);
+            while (!condition() && DateTime.Now < deadline)
+            {
+                Thread.Sleep(50);
+            }
+            return condition();
         }
     }
 

@@ -75,12 +75,7 @@ namespace DrareVia.Tests
 
             Start();
             WaitFor(Menu, "ShowProgressDialog");
-            var deadline = System.DateTime.Now.AddSeconds(30);
-            while (Resolve<ITelemetryService>().HasRecords && System.DateTime.Now < deadline)
-            {
-                System.Threading.Thread.Sleep(100);
-            }
-            Assert.That(Resolve<ITelemetryService>().HasRecords, Is.False);
+            Assert.That(WaitUntil(() => !Resolve<ITelemetryService>().HasRecords, 30), Is.True);
         }
 
         [Test]

@@ -95,11 +95,7 @@ namespace DrareVia.Tests
         {
             var groups = OpenGroups();
             groups.GroupView_CheckForUpdateOrInstallGroup(5);
-            var deadline = DateTime.Now.AddSeconds(30);
-            while (!groups.Log.Any(e => e.Name == "groupView_SetProgress" && Status(e) == (int)TaskStatus.Failed) && DateTime.Now < deadline)
-            {
-                System.Threading.Thread.Sleep(50);
-            }
+            WaitUntil(() => groups.Log.Any(e => e.Name == "groupView_SetProgress" && Status(e) == (int)TaskStatus.Failed), 30);
 
             Assert.That((string)Last(groups, "groupView_SetProgress")["updateText"], Does.Contain("404"));
             Assert.That(groups.Log.Any(e => e.Name == "ShowMessage"), Is.False);

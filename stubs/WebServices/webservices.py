@@ -36,15 +36,19 @@ def read(path):
         return f.read()
 
 
+def load_content(db, group_id):
+    db.executescript(read(os.path.join(ASSETS, 'content-common.sql')))
+    for sql in GROUP_CONTENT[group_id]:
+        db.executescript(read(sql))
+
+
 def group_database(group_id, with_rows):
     """The group's content database as bytes, with or without its rows."""
     fd, path = tempfile.mkstemp(suffix='.db')
     os.close(fd)
     try:
         db = sqlite3.connect(path)
-        db.executescript(read(os.path.join(ASSETS, 'content-common.sql')))
-        for sql in GROUP_CONTENT[group_id]:
-            db.executescript(read(sql))
+        load_content(db, group_id)
         if not with_rows:
             for (table,) in db.execute("SELECT name FROM sqlite_master WHERE type='table'").fetchall():
                 db.execute('DELETE FROM "%s"' % table)
@@ -58,9 +62,7 @@ def group_database(group_id, with_rows):
 
 def release_date(group_id):
     db = sqlite3.connect(':memory:')
-    db.executescript(read(os.path.join(ASSETS, 'content-common.sql')))
-    for sql in GROUP_CONTENT[group_id]:
-        db.executescript(read(sql))
+    load_content(db, group_id)
     (value,) = db.execute("SELECT ZSVALUE FROM ZTBLSETTINGS WHERE ZSNAME='AppDateOfRelease'").fetchone()
     return datetime.strptime(value, '%Y-%m-%d')
 
