@@ -42,13 +42,7 @@ namespace DrareVia.Core.Unlock
             this.confettiRepository = confettiRepository;
             this.groupRepository = groupRepository;
             this.settingsRepository = settingsRepository;
-            User = new UnlockUser();
-
-            var storedConfetti = confettiRepository.Load();
-            if (!string.IsNullOrWhiteSpace(storedConfetti))
-            {
-                Apply(Task.Run(() => ConfirmAsync(storedConfetti)).Result);
-            }
+            Task.Run(UpdateConfettiFromServerAsync).Wait();
         }
 
         public UnlockUser User { get; private set; }
