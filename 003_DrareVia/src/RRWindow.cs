@@ -189,9 +189,13 @@ namespace DrareVia
 				};
 
 				process.Start();
-				// After a timeout the process is still running and reading ExitCode throws; the
-				// catch then reports no update.
-				process.WaitForExit(10000);
+				// A check still running after ten seconds is stopped and reports no update.
+				if (!process.WaitForExit(10000))
+				{
+					process.Kill();
+					process.Close();
+					return false;
+				}
 				var exitCode = process.ExitCode;
 				process.Close();
 

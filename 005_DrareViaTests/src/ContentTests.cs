@@ -1,6 +1,10 @@
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using NUnit.Framework;
 using DrareVia.Common.Desktop.Views;
+using DrareVia.Core.Contracts.Persistence;
+using DrareVia.Core.Contracts.Repositories;
 using DrareVia.Core.Contracts.Services;
 using DrareVia.Core.Ralrevia;
 using DrareVia.Core.Unlock;
@@ -79,6 +83,12 @@ namespace DrareVia.Tests
             Assert.That((string)converted["VX"], Is.EqualTo("63"));
             Assert.That((string)converted["VY"], Is.EqualTo("69-81"));
 
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            customize.CustomizeAircraftView_SpeedUnitChanged(1, "{\"KNOTS\":1,\"VX\":\"100,5\"}");
+            Thread.CurrentThread.CurrentCulture = culture;
+            Assert.That((string)JObject.Parse((string)Last(customize, "customizeAircraftView_ConfigurationUpdated")["configuration"])["VX"], Is.EqualTo("116"));
+
             customize.CustomizeAircraftView_MultiEngineChanged(true);
             Assert.That(Last(customize, "customizeAircraftView_UpdateImage")["aircraftImage"], Is.EqualTo("AIRCRAFT_CUSTOM_MULTI_ENGINE"));
 
@@ -119,6 +129,21 @@ namespace DrareVia.Tests
 
             checklist.PreCheckrideView_OpenInDefaultBrowser("http://www.faa.example/");
             Assert.That(Window.Log, Has.Member("OpenDefaultBrowser http://www.faa.example/"));
+
+            Resolve<IDSPersistence>().Context["_DEFAULT_"].ExecuteNonQuery("UPDATE ZTEXTCONST SET ZCONSTVALUE=NULL WHERE ZCONSTNAME='CHECKRIDECHECKLIST'");
+            Start();
+            Menu.MenuView_PreCheckrideChecklist();
+            Assert.That((string)Last(View<PreCheckrideView>(), "preCheckrideView_Initialize")["preCheckrideText"], Is.Empty);
+        }
+
+        [Test]
+        public void CustomAircraft_QuestionsFollowTheAircraftWithAnswers()
+        {
+            var content = Resolve<IDSPersistence>().Context["_DEFAULT_"];
+            content.ExecuteNonQuery("INSERT INTO ZAIRS (ZAIRID, ZAIRNAME) VALUES (4, 'Cessna 172')");
+            content.ExecuteNonQuery("INSERT INTO ZQUESTIONSAIRS (ZQUESTIONID, ZAIRCRAFTID, ZANSWERTEXT) VALUES (20, 4, '')");
+
+            Assert.That(Resolve<IAircraftRepository>().GetFirstAircraftByGroupId(1).QuestionCount, Is.EqualTo("2"));
         }
     }
 }

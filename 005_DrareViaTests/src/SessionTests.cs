@@ -108,9 +108,12 @@ namespace DrareVia.Tests
             account.CloudAccountView_Save("pilot@example.com", "secret1");
             WaitFor(account, "Close");
             Assert.That(Last(Menu, "menuView_viewUpdated")["isLoggedIn"], Is.True);
+            Assert.That((string)Query("SELECT VALUE FROM SETTING WHERE NAME='USER_PASSWORD'").Single()["VALUE"], Does.Not.Contain("secret1"));
 
+            Start();
             Menu.MenuView_CloudAccount();
             account = View<CloudAccountView>();
+            Assert.That(Last(account, "cloudAccountView_Initialize")["password"], Is.EqualTo("secret1"));
             account.CloudAccountView_AutoSyncChanged();
             Assert.That(Resolve<DrareVia.Core.Contracts.Repositories.IUserSettingsRepository>().IsAutoSync, Is.False);
             account.CloudAccountView_LogOut();

@@ -5,7 +5,9 @@ using DrareVia.Common.Desktop.Components;
 using DrareVia.Common.Desktop.Views;
 using DrareVia.Core;
 using DrareVia.Core.Contracts.Services;
+using DrareVia.Core.Extensions;
 using DrareVia.Core.Ralrevia;
+using DrareVia.Core.ViewModels;
 using DSWebAppFramework.Common;
 using Newtonsoft.Json.Linq;
 
@@ -13,7 +15,7 @@ namespace DrareVia.Tests
 {
     /// <summary>
     /// J1 start, J2 demo prompt, J16 log out, J19 error reports, J20 page component, J21 system
-    /// features.
+    /// features, and the rule of marking the maker's messages as viewed.
     /// </summary>
     [TestFixture]
     public class StartTests : ProgramTest
@@ -64,6 +66,15 @@ namespace DrareVia.Tests
             Last(Menu, "ShowConfirmationDialog").Answer(0);
             Assert.That(Last(Menu, "menuView_viewUpdated")["isLoggedIn"], Is.False);
             Assert.That(userSettings.Email, Is.Empty);
+        }
+
+        [Test]
+        public void Messages_MarkedAsViewed_SkipOnlyTheCriticalOnes()
+        {
+            var userSettings = Resolve<Core.Contracts.Repositories.IUserSettingsRepository>();
+            new[] { new MessageViewModel { Guid = "CRITICAL", Importance = 2 }, new MessageViewModel { Guid = "NORMAL" } }.MarkMessagesAsViewed(userSettings);
+
+            Assert.That(userSettings.ViewedMessagesIds, Is.EquivalentTo(new[] { "NORMAL" }));
         }
 
         [Test]

@@ -169,6 +169,10 @@ namespace DrareVia.Tests
         [TestCase(DrareVia.Core.Calculator.E6BCalculator.Variant.RunwayCrosswinds, "{\"Heading\":360,\"WindDirection\":270,\"WindSpeed\":20}", "Crosswind", 20)]
         [TestCase(DrareVia.Core.Calculator.E6BCalculator.Variant.DensityAltitude, "{\"PressureAltitude\":0,\"Temperature\":15,\"IsCelsius\":true}", "DensityAltitude", 0)]
         [TestCase(DrareVia.Core.Calculator.E6BCalculator.Variant.Course, "{\"Heading\":90,\"Airspeed\":100,\"WindDirection\":90,\"WindSpeed\":20}", "GroundSpeed", 80)]
+        [TestCase(DrareVia.Core.Calculator.E6BCalculator.Variant.Course, "{\"Heading\":5,\"Airspeed\":100,\"WindDirection\":95,\"WindSpeed\":20}", "Course", 354)]
+        [TestCase(DrareVia.Core.Calculator.E6BCalculator.Variant.RunwayCrosswinds, "{\"Heading\":360,\"WindDirection\":330,\"WindSpeed\":20}", "GroundSpeed", 17)]
+        [TestCase(DrareVia.Core.Calculator.E6BCalculator.Variant.Dewpoint, "{\"Temperature\":20,\"IsCelsius\":true,\"RelativeHumidity\":50}", "Dewpoint", 9)]
+        [TestCase(DrareVia.Core.Calculator.E6BCalculator.Variant.MagneticEurope, "{\"LatitudeDegree\":50,\"LongitudeDegree\":10}", "MagneticVariation", -1.6)]
         public void E6bCalculator_KnownValues(DrareVia.Core.Calculator.E6BCalculator.Variant variant, string inputs, string field, double expected)
         {
             var calculator = new E6bCalculatorView(RRWindow.ViewManager);

@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using NUnit.Framework;
 using DrareVia.Common.Desktop.Views;
 using DrareVia.Core.Contracts.Repositories;
@@ -44,9 +46,11 @@ namespace DrareVia.Tests
             var updated = JArray.Parse((string)Last(groups, "groupView_UpdateGroupsList")["groups"]);
             Assert.That((bool)updated.Single(g => (string)g["abbreviation"] == "OHP")["isInstalled"], Is.True);
 
+            Resolve<IUserSettingsRepository>().FitExplanationImage = true;
             groups.GroupView_SelectGroup(8);
             WaitFor(groups, "Close");
             Assert.That(Resolve<ISettingsRepository>().GroupId, Is.EqualTo(8));
+            Assert.That(Resolve<IUserSettingsRepository>().FitExplanationImage, Is.False);
             Assert.That(Last(Menu, "menuView_viewUpdated")["menuBackgroundImage"], Is.EqualTo("MENU_HELI_PVT"));
 
             Menu.MenuView_SelectAircraft();
@@ -64,30 +68,47 @@ namespace DrareVia.Tests
 
             var study = StartStudy(options => options.ExamOptionsView_ShowAnswersChanged((int)ShowAnswerVariant.Immediately));
             Assert.That(Html(study), Does.Contain("The left pedal, as the main rotor turns counterclockwise seen from above."));
+            study.StudyQuestionView_ShowNextQuestion();
+            Assert.That(Html(study), Does.Contain("To the right, so more left pedal is needed."));
 
             study = StartStudy(options => options.ExamOptionsView_RotorDirectionChanged((int)RotationDirection.Clockwise));
             Assert.That(Html(study), Does.Contain("The right pedal, as the main rotor turns clockwise seen from above."));
         }
 
+        /// <summary>
+        /// In a culture whose calendar is not the Gregorian one (Thai Buddhist).
+        /// </summary>
         [Test]
         public void UpdateCurrent_PatchesTheNewerReleaseThenReportsUpToDate()
         {
-            var groups = OpenGroups();
-            groups.GroupView_UpdateCurrent();
-            var confirmation = Last(groups, "ShowConfirmationDialog");
-            Assert.That((string)confirmation["text"], Does.Contain("<div>Private Pilot</div>"));
-            confirmation.Answer(1);
-            Assert.That(WaitFor(groups, "ShowMessage")["title"], Is.EqualTo("Update complete!"));
-            var listed = JArray.Parse((string)Last(groups, "groupView_UpdateGroupsList")["groups"]);
-            Assert.That((bool)listed.Single(g => (string)g["abbreviation"] == "OPR")["isUpToDate"], Is.True);
+            var culture = Thread.CurrentThread.CurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = Thread.CurrentThread.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                var groups = OpenGroups();
+                groups.GroupView_UpdateCurrent();
+                var confirmation = Last(groups, "ShowConfirmationDialog");
+                Assert.That((string)confirmation["text"], Does.Contain("<div>Private Pilot</div>"));
+                confirmation.Answer(1);
+                Assert.That(WaitFor(groups, "ShowMessage")["title"], Is.EqualTo("Update complete!"));
+                Assert.That(Resolve<IUserSettingsRepository>().LastUpdateDate.Year, Is.EqualTo(DateTime.Now.Year));
+                Assert.That(Resolve<ISettingsRepository>().VersionId, Is.EqualTo(2));
+                var listed = JArray.Parse((string)Last(groups, "groupView_UpdateGroupsList")["groups"]);
+                Assert.That((bool)listed.Single(g => (string)g["abbreviation"] == "OPR")["isUpToDate"], Is.True);
 
-            Assert.That(Resolve<ISettingsRepository>().DateOfRelease, Is.EqualTo(new DateTime(2026, 6, 1)));
-            Assert.That(Query("SELECT ZQUESTIONID FROM ZQUESTIONS WHERE ZQUESTIONID IN (61, 160)", "_DEFAULT_").Select(r => r["ZQUESTIONID"]), Is.EqualTo(new[] { 160L }));
-            Assert.That(Query("SELECT DISTINCT ZANSWERTEXT FROM ZQUESTIONSAIRS WHERE ZQUESTIONID=40", "_DEFAULT_").Single()["ZANSWERTEXT"], Does.EndWith("or BasicMed."));
+                Assert.That(Resolve<ISettingsRepository>().DateOfRelease, Is.EqualTo(new DateTime(2026, 6, 1)));
+                Assert.That(Query("SELECT ZQUESTIONID FROM ZQUESTIONS WHERE ZQUESTIONID IN (61, 160)", "_DEFAULT_").Select(r => r["ZQUESTIONID"]), Is.EqualTo(new[] { 160L }));
+                Assert.That(Query("SELECT DISTINCT ZANSWERTEXT FROM ZQUESTIONSAIRS WHERE ZQUESTIONID=40", "_DEFAULT_").Single()["ZANSWERTEXT"], Does.EndWith("or BasicMed."));
 
-            groups.GroupView_UpdateCurrent();
-            Last(groups, "ShowConfirmationDialog").Answer(1);
-            Assert.That(WaitFor(groups, "ShowMessage", 2)["title"], Is.EqualTo("Up to date!"));
+                groups.GroupView_UpdateCurrent();
+                Last(groups, "ShowConfirmationDialog").Answer(1);
+                Assert.That(WaitFor(groups, "ShowMessage", 2)["title"], Is.EqualTo("Up to date!"));
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Test]

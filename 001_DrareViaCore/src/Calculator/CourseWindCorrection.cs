@@ -18,11 +18,15 @@ namespace DrareVia.Core.Calculator
             var course = heading + wca;
             var pi2 = 2 * Math.PI;
 
-            // Only values above 2π are wrapped; a negative course, which a negative correction can
-            // produce, is left as it is.
+            // The course is wrapped into one turn, so a heading of 5 degrees with a -11 degree
+            // correction gives 354.
             while (course > pi2)
             {
                 course -= pi2;
+            }
+            while (course < 0)
+            {
+                course += pi2;
             }
 
             result.Course = Math.Round(

@@ -3,8 +3,8 @@ using System;
 namespace DrareVia.Core.Calculator
 {
     /// <summary>
-    /// The coefficients are those of the NWS heat-index regression, applied here to Celsius
-    /// temperature with relative humidity in percent.
+    /// The Magnus formula, with the same constants as RelativeHumidity, solved for the dewpoint:
+    /// temperature in Celsius, relative humidity in percent, dewpoint in Celsius.
     /// </summary>
     public class Dewpoint : E6BCalculator
     {
@@ -16,10 +16,8 @@ namespace DrareVia.Core.Calculator
                 temp = FahrenheitToCelsius(temp);
             }
 
-            result.Dewpoint = Math.Round(
-                -42.379 + 2.04901523 * temp + 10.14333127 * e6bc.RelativeHumidity - 0.22475541 * temp * e6bc.RelativeHumidity
-                - 0.00683783 * Math.Pow(temp, 2) - 0.05481717 * Math.Pow(e6bc.RelativeHumidity, 2) + 0.00122874 * Math.Pow(temp, 2) * e6bc.RelativeHumidity
-                + 0.00085282 * temp * Math.Pow(e6bc.RelativeHumidity, 2) - 0.00000199 * Math.Pow(temp, 2) * Math.Pow(e6bc.RelativeHumidity, 2));
+            var gamma = Math.Log(e6bc.RelativeHumidity / 100d) + 17.27 * temp / (temp + 237.3);
+            result.Dewpoint = Math.Round(237.3 * gamma / (17.27 - gamma));
 
             return result;
         }

@@ -16,8 +16,7 @@ namespace DrareVia.Core.Calculator
             result.MagneticVariation = Math.Round(10.4768771667158
                 - 0.507385322418858 * longitude
                 + 0.00753170031703826 * Math.Pow(longitude, 2d)
-                - 0.0154348808069955 * latitude * longitude
-                - Math.Exp(8.07756425110592), 1);
+                - 0.0154348808069955 * latitude * longitude, 1);
             return result;
         }
     }

@@ -12,7 +12,8 @@ namespace DrareVia.Core.Calculator
             // Abs keeps the crosswind non-negative whichever side the wind comes from.
             double crosswind = Math.Abs(e6bc.WindSpeed * Math.Sin(angle));
             result.Crosswind = Math.Round(crosswind);
-            result.GroundSpeed = Math.Round(e6bc.WindSpeed - crosswind);
+            // The along-runway (headwind) component.
+            result.GroundSpeed = Math.Round(e6bc.WindSpeed * Math.Cos(angle));
             return result;
         }
     }

@@ -93,11 +93,10 @@ namespace DrareVia.Core.Extensions
         {
             foreach (var message in messages)
             {
-                // This stops at the first critical message, so later messages, including
-                // non-critical ones, are not marked either.
+                // Critical messages are skipped and stay unviewed; the others are marked.
                 if (message.IsCritical)
                 {
-                    return;
+                    continue;
                 }
 
                 message.MarkAsViewed(userSettingsRepository);

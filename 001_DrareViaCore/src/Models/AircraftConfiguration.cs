@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using DrareVia.Core.Utils;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -174,7 +175,8 @@ namespace DrareVia.Core.Models
             }
 
             var validatedValue = string.Empty;
-            foreach (var v in value.Split('-'))
+            // A dash at either end leaves no empty piece to convert.
+            foreach (var v in value.Split(new[] { '-' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 validatedValue += ConvertSpeed(v.Trim()) + "-";
             }
@@ -198,7 +200,8 @@ namespace DrareVia.Core.Models
                     break;
             }
 
-            return Convert.ToInt32(Convert.ToDouble(value) * multiplier).ToString();
+            // The point is the decimal separator whatever the machine's culture.
+            return Convert.ToInt32(Convert.ToDouble(value, CultureInfo.InvariantCulture) * multiplier).ToString();
         }
 
         private void SetPropertyValue(string propertyName, string propertyValue)

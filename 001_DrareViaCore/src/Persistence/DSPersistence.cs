@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Polly;
 using DrareVia.Core.Contracts.Persistence;
@@ -263,22 +264,19 @@ namespace DrareVia.Core.Persistence
         /// </summary>
         public long GetUniqueId()
         {
-            // Format yields month, day, 12-hour hour, minutes, seconds and up to three
-            // trailing-trimmed fraction digits, e.g. 0315093045123 for 15 March 09:30:45.123.
-            // Because "hh" is 12-hour, morning and evening times on the same day produce the same
-            // value, and FFF drops trailing zeros so digit count varies. If parsing fails id
-            // becomes 0, not MinValue.
+            // Format yields month, day, 24-hour hour, minutes, seconds and three fraction digits,
+            // e.g. 0315213045120 for 15 March 21:30:45.120. If parsing fails id becomes 0, not
+            // MinValue.
             var id = Int64.MinValue;
-            Int64.TryParse(DateTime.Now.ToString("MMddhhmmssFFF"), out id);
+            Int64.TryParse(DateTime.Now.ToString("MMddHHmmssfff", CultureInfo.InvariantCulture), out id);
 
-            // A new Random per call seeds from the clock, so calls in quick succession can draw
-            // the same number.
-            var random = new Random();
-
-            // Add a random number below 99 to the serial
-            id = id + random.Next(99);
+            // Two more digits hold a random number below 100, from one generator shared by all
+            // calls, so it does not overlap the next millisecond's serial.
+            id = id * 100 + random.Next(100);
 
             return id;
         }
+
+        private static readonly Random random = new Random();
     }
 }

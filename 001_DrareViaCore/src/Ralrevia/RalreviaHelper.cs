@@ -283,9 +283,10 @@ namespace DrareVia.Core.Ralrevia
                 get
                 {
                     // This follows the same steps as HOWTOUSEHTML: wrap the header token in an img
-                    // tag, then render embedded images.
+                    // tag, then render embedded images. The text is read without ForName's fallback
+                    // to the property of the same name, which is this one.
                     string result = String.Empty;
-                    result = RalreviaHelper.TextConstants.ForName("CHECKRIDECHECKLIST")
+                    result = GetTextOrDefault("CHECKRIDECHECKLIST", String.Empty)
                         .Replace("{{HTMLHEADER}}", "<img src='{{HTMLHEADER}}' />")
                         .Replace("software", "app");
                     if (result != String.Empty)
@@ -993,7 +994,7 @@ namespace DrareVia.Core.Ralrevia
 
                     if (entries.Length > 0)
                     {
-                        result = entries[0].ZCONSTVALUE;
+                        result = entries[0].ZCONSTVALUE ?? String.Empty;
                     }
 
                     if (result != String.Empty)

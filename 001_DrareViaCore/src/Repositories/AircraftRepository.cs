@@ -136,7 +136,7 @@ namespace DrareVia.Core.Repositories
 				.AppendLine("SELECT MIN(ZAIRID) AS Id, COUNT(*) AS QuestionCount")
 				.AppendLine("FROM (SELECT ZAIRS.ZAIRID FROM ZAIRS INNER JOIN ZQUESTIONSAIRS ON ZAIRS.ZAIRID=ZQUESTIONSAIRS.ZAIRCRAFTID")
 				.AppendLine("WHERE ZAIRID IN (" + String.Join(",", ids.Select(id => id.ToString()).Distinct().ToArray()) + ")")
-				.AppendLine("AND ZQUESTIONSAIRS.ZANSWERTEXT & '' <> '' ")
+				.AppendLine("AND ZQUESTIONSAIRS.ZANSWERTEXT <> '' ")
 				.AppendLine("GROUP BY ZAIRS.ZAIRID) AS q")
 				.ToString();
 

@@ -92,7 +92,7 @@ namespace DrareVia.Core.Repositories
 					.AppendLine("INNER JOIN ZQUESTIONS ON ZQUESTIONS.ZQUESTIONID=ZQUESTIONSTESTS.ZQUESTIONID")
 					.AppendLine("INNER JOIN ZQUESTIONSAIRS ON ZQUESTIONS.ZQUESTIONID=ZQUESTIONSAIRS.ZQUESTIONID")
 					.AppendLine("INNER JOIN (SELECT ZQUESTIONID FROM ZQUESTIONSAIRS")
-					.AppendLine("WHERE ZAIRCRAFTID IN (" + string.Join(",", aircraftIds.Select(id => id.ToString()).Distinct().ToArray()) + ") AND ZANSWERTEXT & '' <> '' ")
+					.AppendLine("WHERE ZAIRCRAFTID IN (" + string.Join(",", aircraftIds.Select(id => id.ToString()).Distinct().ToArray()) + ") AND ZANSWERTEXT <> '' ")
 					.AppendLine("GROUP BY ZQUESTIONID, Length(ZANSWERTEXT) HAVING COUNT(*)=" + firstAircraft.QuestionCount + ") AS qryAirs")
 					.AppendLine("ON ZQUESTIONS.ZQUESTIONID=qryAirs.ZQUESTIONID ")
 					.AppendLine(string.Format("WHERE ZQUESTIONSTESTS.ZTESTID={0} AND ZAIRCRAFTID={1}", session.Test.Id, firstAircraft.Id));

@@ -69,7 +69,7 @@ namespace DrareVia.Core.Repositories
                     .AppendLine("INNER JOIN ZQUESTIONS ON ZQUESTIONS.ZQUESTIONID=ZQUESTIONSTESTS.ZQUESTIONID")
                     .AppendLine("INNER JOIN ZQUESTIONSAIRS ON ZQUESTIONS.ZQUESTIONID=ZQUESTIONSAIRS.ZQUESTIONID")
                     .AppendLine("INNER JOIN (SELECT ZQUESTIONID FROM ZQUESTIONSAIRS")
-                    .AppendLine("WHERE ZAIRCRAFTID IN (" + string.Join(",", ids.Select(id => id.ToString()).ToArray().Distinct()) + ") AND ZANSWERTEXT & '' <> '' ")
+                    .AppendLine("WHERE ZAIRCRAFTID IN (" + string.Join(",", ids.Select(id => id.ToString()).ToArray().Distinct()) + ") AND ZANSWERTEXT <> '' ")
                     .AppendLine("GROUP BY ZQUESTIONID, Length(ZANSWERTEXT) HAVING COUNT(*)=" + maxAircraftOption.QuestionCount + ") AS qryAirs")
                     .AppendLine("ON ZQUESTIONS.ZQUESTIONID=qryAirs.ZQUESTIONID")
                     .AppendLine(string.Format("WHERE ZQUESTIONSTESTS.ZTESTID={0} AND ZAIRCRAFTID={1}", session.Test.Id, maxAircraftOption.Id))

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using DrareVia.Core.Contracts.Persistence;
 using DrareVia.Core.Contracts.Repositories;
@@ -19,14 +20,12 @@ namespace DrareVia.Core.Repositories
             this.persistence = persistence;
         }
 
-        /// <summary>
-        /// versionId is not cleared here, so VersionId keeps its first value across resets.
-        /// </summary>
         public void ResetMemoization()
         {
             groupId = null;
             versionName = null;
             dateOfRelease = null;
+            versionId = null;
         }
 
         private int? groupId;
@@ -61,7 +60,7 @@ namespace DrareVia.Core.Repositories
                     DateTime dateOfReleaseValue;
                     // An unparsable or missing release date falls back to today's date, and that
                     // value is cached.
-                    if (!DateTime.TryParse(GetSettingValue("AppDateOfRelease", String.Empty, "_DEFAULT_"), out dateOfReleaseValue))
+                    if (!DateTime.TryParse(GetSettingValue("AppDateOfRelease", String.Empty, "_DEFAULT_"), CultureInfo.InvariantCulture, DateTimeStyles.None, out dateOfReleaseValue))
                         dateOfReleaseValue = DateTime.Today;
                     dateOfRelease = dateOfReleaseValue;
                 }

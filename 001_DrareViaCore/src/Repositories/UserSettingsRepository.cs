@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using Newtonsoft.Json;
 using DrareVia.Core.Contracts.Persistence;
 using DrareVia.Core.Contracts.Repositories;
@@ -75,13 +77,39 @@ namespace DrareVia.Core.Repositories
             get
             {
                 if (string.IsNullOrWhiteSpace(userPassword))
-                    userPassword = GetSettingValue("USER_PASSWORD", string.Empty, "USER");
+                    userPassword = Unprotect(GetSettingValue("USER_PASSWORD", string.Empty, "USER"));
                 return userPassword;
             }
             set
             {
                 userPassword = value;
-                SetSettingValue("USER_PASSWORD", value, "USER");
+                SetSettingValue("USER_PASSWORD", Protect(value), "USER");
+            }
+        }
+
+        /// <summary>
+        /// The password is stored encrypted for the current user (DPAPI), as base 64.
+        /// </summary>
+        private static string Protect(string password)
+        {
+            if (string.IsNullOrEmpty(password))
+                return string.Empty;
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+
+        /// <summary>
+        /// A stored value that does not decrypt was written as plain text before the password was
+        /// encrypted, and is read as it is.
+        /// </summary>
+        private static string Unprotect(string stored)
+        {
+            try
+            {
+                return string.IsNullOrEmpty(stored) ? stored : Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception ex) when (ex is FormatException || ex is CryptographicException)
+            {
+                return stored;
             }
         }
 
@@ -197,15 +225,13 @@ namespace DrareVia.Core.Repositories
                 if (string.IsNullOrWhiteSpace(lastUpdateDate))
                     return DateTime.MinValue;
 
-                // Dates are stored to the hour as yyyyMMddHH, e.g. 14:35 on 3 May 2021 is stored
-                // as 2021050314, and minutes are lost on the round trip.
+                // Dates are stored to the hour as yyyyMMddHH in the Gregorian calendar, e.g. 14:35
+                // on 3 May 2021 is stored as 2021050314, and minutes are lost on the round trip.
                 return DateTime.ParseExact(lastUpdateDate, "yyyyMMddHH", CultureInfo.InvariantCulture);
             }
             set
             {
-                // The setter formats with the current culture, while the getter parses with the
-                // invariant one.
-                lastUpdateDate = value.ToString("yyyyMMddHH");
+                lastUpdateDate = value.ToString("yyyyMMddHH", CultureInfo.InvariantCulture);
                 SetSettingValue("LAST_UPDATE_DATE", lastUpdateDate, "USER");
             }
         }
@@ -226,16 +252,12 @@ namespace DrareVia.Core.Repositories
             }
             set
             {
-                lastSyncDate = value.ToString("yyyyMMddHH");
+                lastSyncDate = value.ToString("yyyyMMddHH", CultureInfo.InvariantCulture);
                 SetSettingValue("LAST_SYNC_DATE", lastSyncDate, "USER");
             }
         }
 
-		/// <summary>
-		/// These two fields are static, so all instances share them, and ResetMemoization does not
-		/// clear them.
-		/// </summary>
-		private static string dateAcceptedPrivacy;
+		private string dateAcceptedPrivacy;
 		public DateTime DateAcceptedPrivacy
 		{
 			get
@@ -250,12 +272,12 @@ namespace DrareVia.Core.Repositories
             }
 			set
 			{
-                dateAcceptedPrivacy = value.ToString("yyyyMMddHH");
+                dateAcceptedPrivacy = value.ToString("yyyyMMddHH", CultureInfo.InvariantCulture);
                 SetSettingValue("DATE_ACCEPTED_PRIVACY", dateAcceptedPrivacy, "USER");
 			}
 		}
 
-		private static bool? fitExplanationImage;
+		private bool? fitExplanationImage;
         public bool FitExplanationImage
 		{
 			get
@@ -332,9 +354,6 @@ namespace DrareVia.Core.Repositories
             SetSettingValue(name, value ? 1 : 0);
         }
 
-        /// <summary>
-        /// dateAcceptedPrivacy and fitExplanationImage are static and are not cleared here.
-        /// </summary>
         public void ResetMemoization()
         {
             fontSize = null;
@@ -348,6 +367,8 @@ namespace DrareVia.Core.Repositories
             cachedMessagesJson = null;
             lastSyncDate = null;
             lastUpdateDate = null;
+            dateAcceptedPrivacy = null;
+            fitExplanationImage = null;
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using DrareVia.Core.Models;
 using DrareVia.Core.ViewModels;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -103,10 +104,10 @@ namespace DrareVia.Core.Services
                 RalreviaId = this.settingsRepository.VersionId.ToString(),
                 GroupId = this.settingsRepository.GroupId.ToString(),
                 TestId = this.sessionService.Current.Test.Id.ToString(),
-                DatabaseVersion = this.settingsRepository.DateOfRelease.ToString("yyyyMMddHH"),
+                DatabaseVersion = this.settingsRepository.DateOfRelease.ToString("yyyyMMddHH", CultureInfo.InvariantCulture),
                 UserEmail = this.userSettingsRepository.Email,
-                LastUpdate = this.userSettingsRepository.LastUpdateDate.ToString("yyyyMMddHH"),
-                LastSync = this.userSettingsRepository.LastSyncDate.ToString("yyyyMMddHH"),
+                LastUpdate = this.userSettingsRepository.LastUpdateDate.ToString("yyyyMMddHH", CultureInfo.InvariantCulture),
+                LastSync = this.userSettingsRepository.LastSyncDate.ToString("yyyyMMddHH", CultureInfo.InvariantCulture),
                 Platform = "WIN"
             };
         }

@@ -380,7 +380,7 @@ namespace DrareVia.Core.Services
                 {
                     Id = session.Id,
                     Name = session.Name,
-                    Label = $"{session.Timestamp.ToString("MMM dd yyyy HH:mm:ss tt", CultureInfo.InvariantCulture)}        {session.Name}",
+                    Label = $"{session.Timestamp.ToString("MMM dd yyyy hh:mm:ss tt", CultureInfo.InvariantCulture)}        {session.Name}",
                     Synchronized = session.Synchronized,
                     GroupId = session.Group.Id,
                     GroupName = session.Group.Name,

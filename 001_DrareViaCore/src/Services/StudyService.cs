@@ -308,7 +308,8 @@ namespace DrareVia.Core.Services
                 if (current == "$AIRCRAFT$")               
                     studyText = studyText.Replace(current, session.Aircraft.Name);
                 else
-                    studyText = studyText.Replace(current, aircraftConfiguration.GetPropertyValue(current.Trim('$') ?? string.Empty));
+                    // An aircraft without a configuration leaves the placeholder empty.
+                    studyText = studyText.Replace(current, aircraftConfiguration?.GetPropertyValue(current.Trim('$')) ?? string.Empty);
             }
            
             if (settingsRepository.AircraftType == AircraftType.Helicopter)

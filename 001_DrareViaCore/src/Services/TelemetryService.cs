@@ -114,6 +114,8 @@ namespace DrareVia.Core.Services
             // reached.
             if (HasRecords && reachability.IsHostReachable("http://www.studyprep.example/"))
             {
+                // The last report that the copy below holds; reports tracked later are kept.
+                var lastSent = persistence.Context["USER"].GetScalar<long>("SELECT MAX(rowid) FROM TELEMETRY");
                  Compression.ZipFile(CreateDbForTelemetry(), TelemetryDbZippedName);
              
                 var sendRes = await apiCloudService.CallApiAsync(TelemetryDbZippedName, 
@@ -129,7 +131,7 @@ namespace DrareVia.Core.Services
                // Rows are deleted only after a successful upload, so a failed upload is retried on
                // the next send.
                if (sendRes.IsSuccess)
-                    persistence.Context["USER"].ExecuteNonQuery("DELETE FROM TELEMETRY"); // if success we need to cleanup
+                    persistence.Context["USER"].ExecuteNonQuery("DELETE FROM TELEMETRY WHERE rowid <= ?", lastSent); // if success we need to cleanup
 
                 // Temporary files are removed whether or not the upload succeeded.
                 CleanUp();

@@ -1,5 +1,6 @@
 -- The update server's content of OHP, a helicopter group; its questions use the rotor-direction
--- words that the chosen rotor direction renders.
+-- words that the chosen rotor direction renders. Its aircraft has no configuration, so an aircraft
+-- placeholder ($ENGINE$) renders empty.
 INSERT INTO ZTBLSETTINGS (ZSNAME, ZSVALUE) VALUES
  ('GroupID', '8'), ('AppVersionID', '1'), ('AppVersionName', 'OHP'), ('AppDateOfRelease', '2026-03-01');
 INSERT INTO ZTESTS (ZTESTID, ZTESTNAME, ZGROUPID, ZSORTBY) VALUES (8, 'Helicopter Private Pilot Oral Exam', 8, 1);
@@ -12,4 +13,4 @@ INSERT INTO ZQUESTIONSTESTS (ZQUESTIONID, ZTESTID, ZLINKCHAPTER, ZSORTBY, ZQUEST
  (800, 8, 8, 1, 800, 8), (820, 8, 8, 2, 820, 8);
 INSERT INTO ZQUESTIONSAIRS (ZQUESTIONID, ZAIRCRAFTID, ZANSWERTEXT) VALUES
  (800, 12, 'The %LEFT% pedal, as the main rotor turns %COUNTERCLOCKWISE% seen from above.'),
- (820, 12, 'To the %RIGHT%, so more %LEFT% pedal is needed.');
+ (820, 12, 'To the %RIGHT%, so more %LEFT% pedal is needed$ENGINE$.');

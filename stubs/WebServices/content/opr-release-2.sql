@@ -1,6 +1,7 @@
 -- The update server's newer release of OPR: applied after the program's main.sql. An answer is
 -- changed, a question added, and question 61 removed (listed in ZTBLDELETED by its Z_PK).
 UPDATE ZTBLSETTINGS SET ZSVALUE = '2026-06-01' WHERE ZSNAME = 'AppDateOfRelease';
+UPDATE ZTBLSETTINGS SET ZSVALUE = '2' WHERE ZSNAME = 'AppVersionID';
 UPDATE ZQUESTIONSAIRS SET ZANSWERTEXT = 'At least a third-class medical certificate, or BasicMed.' WHERE ZQUESTIONID = 40;
 INSERT INTO ZQUESTIONS (ZQUESTIONID, ZQUESTIONTEXT) VALUES (160, 'How long is an annual inspection of the $AIRCRAFT$ valid?');
 INSERT INTO ZQUESTIONSTESTS (ZQUESTIONID, ZTESTID, ZLINKCHAPTER, ZSORTBY, ZQUESTION, ZTEST) VALUES (160, 1, 2, 8, 160, 1);

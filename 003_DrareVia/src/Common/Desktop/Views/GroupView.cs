@@ -186,9 +186,9 @@ namespace DrareVia.Common.Desktop.Views
                         showUpdateCompleteMessage = groupId == groupsIds.Last();
                         updateTask.Start();
                     }
-                    // The index is bumped after the task, so the status reads one past the group
-                    // just done, for example "group 3 of 2" after the final one.
-                    UpdateGroupStatus(currentGroup, ++currentGroupIndex, groupsIds.Count());
+                    // The status names the group just done with its own index; the index then
+                    // moves on to the next group.
+                    UpdateGroupStatus(currentGroup, currentGroupIndex++, groupsIds.Count());
                 }
             });
         }

@@ -163,11 +163,16 @@ namespace DrareVia.Common.Desktop.Views
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread from System.Timers, not on the UI thread.
+        /// Runs on a thread-pool thread from System.Timers, so the answer is shown on the UI thread,
+        /// and only while this timer is still the current question's.
         /// </summary>
         private void OnTimerShowAnswer(object source, ElapsedEventArgs e)
         {
-            StudyQuestionView_ShowAnswer();
+            RRWindow.Instance.InvokeOnMainThread(() =>
+            {
+                if (source == timer)
+                    StudyQuestionView_ShowAnswer();
+            });
         }
 
         /// <summary>
@@ -222,6 +227,7 @@ namespace DrareVia.Common.Desktop.Views
             {
                 // Exit to Main Menu
                 case 0:
+                    timer?.Dispose();
                     new MenuView(RRWindow.ViewManager).ShowFullscreen();
                     break;
                 // Exit App Completely
