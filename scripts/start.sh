@@ -4,4 +4,4 @@
 source "$(dirname "$0")/common.sh"
 
 [ -n "${DISPLAY:-}" ] || start_display
-mono 003_DrareVia/bin/Debug/DrareVia.exe
+mono DrareVia/bin/Debug/DrareVia.exe

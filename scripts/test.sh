@@ -10,9 +10,9 @@ mkdir -p "$HOME"
 start_display
 status=0
 mono "$NUNIT" --noheader --result="$RUN/TestResult.xml" \
-  004_DrareViaCoreUnitTestsModelsTests/bin/Debug/DrareVia.Core.UnitTests.dll \
-  002_DrareViaCoreIntegrationTests/bin/Debug/DrareVia.Core.IntegrationTests.dll \
-  005_DrareViaTests/bin/Debug/DrareVia.Tests.dll || status=$?
+  DrareVia.Core.UnitTests/bin/Debug/DrareVia.Core.UnitTests.dll \
+  DrareVia.Core.IntegrationTests/bin/Debug/DrareVia.Core.IntegrationTests.dll \
+  DrareVia.Tests/bin/Debug/DrareVia.Tests.dll || status=$?
 
 python3 - "$RUN/TestResult.xml" <<'PY'
 import sys, xml.etree.ElementTree as ET

@@ -1,5 +1,5 @@
 // Stand-in for the container part of TinyIoC's single file (the head of that file is in
-// 001_DrareViaCore/src/TinyIoC): instances registered by type and resolved by type. Compiled
+// DrareVia.Core/TinyIoC): instances registered by type and resolved by type. Compiled
 // into DrareVia.Core, as TinyIoC itself is.
 using System;
 using System.Collections.Generic;

@@ -21,7 +21,7 @@ from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, urlsplit
 
 HERE = os.path.dirname(os.path.abspath(__file__))
-ASSETS = os.path.join(HERE, '..', '..', '003_DrareVia', 'Assets')
+ASSETS = os.path.join(HERE, '..', '..', 'DrareVia', 'Assets')
 GROUP_CONTENT = {
     1: [os.path.join(ASSETS, 'main.sql'), os.path.join(HERE, 'content', 'opr-release-2.sql')],
     2: [os.path.join(HERE, 'content', 'ocp.sql')],
