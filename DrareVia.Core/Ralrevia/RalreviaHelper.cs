@@ -967,9 +967,9 @@ namespace DrareVia.Core.Ralrevia
             }
         }
 
-        private string GetTextConstant(string pTextConstantName)
+        private string GetTextConstant(string textConstantName)
         {
-            return GetTextConstant(pTextConstantName, 0);
+            return GetTextConstant(textConstantName, 0);
         }
 
         /** as the constant values pulled out may include more symbols to pull out, a parameter such as this one has to be passed **/

@@ -20,21 +20,21 @@ namespace DrareVia.Core.Repositories
 
 		public string GetAnswerTextByQuestionId(int questionId, int aircraftId)
 		{
-			string whereClause;
+			string sql;
 
 			// Ids of 1000 and up are custom aircraft with no rows of their own, so any aircraft's
 			// answer is taken; GROUP BY collapses identical texts, and GetScalar returns the first
 			// one.
 			if (aircraftId < 1000)
 			{
-				whereClause = string.Format("SELECT ZANSWERTEXT FROM ZQUESTIONSAIRS WHERE ZQUESTIONID={0} AND ZAIRCRAFTID ={1} GROUP BY ZANSWERTEXT", questionId, aircraftId);
+				sql = string.Format("SELECT ZANSWERTEXT FROM ZQUESTIONSAIRS WHERE ZQUESTIONID={0} AND ZAIRCRAFTID ={1} GROUP BY ZANSWERTEXT", questionId, aircraftId);
 			}
 			else
 			{
-				whereClause = string.Format("SELECT ZANSWERTEXT FROM ZQUESTIONSAIRS WHERE ZQUESTIONID={0} GROUP BY ZANSWERTEXT", questionId);
+				sql = string.Format("SELECT ZANSWERTEXT FROM ZQUESTIONSAIRS WHERE ZQUESTIONID={0} GROUP BY ZANSWERTEXT", questionId);
 			}
 
-			return persistence.GetScalar<string>(whereClause);
+			return persistence.GetScalar<string>(sql);
 		}
 	}
 }

@@ -61,7 +61,7 @@ namespace DrareVia.Core.Repositories
             if ( session.Aircraft.Id > 1000 )
             {
                 int[] ids = aircraftRepository.GetAircraftByGroupId(session.Group.Id, true).Select(a => a.Id).ToArray();
-                Aircraft maxAircraftOption = aircraftRepository.GetFirstAircraftByGroupId(session.Group.Id);
+                Aircraft firstAircraft = aircraftRepository.GetFirstAircraftByGroupId(session.Group.Id);
 
                 query
                     .AppendLine("SELECT ZQUESTIONSTESTS.ZQUESTIONID AS Id, ZQUESTIONSTESTS.ZLINKCHAPTER")
@@ -70,9 +70,9 @@ namespace DrareVia.Core.Repositories
                     .AppendLine("INNER JOIN ZQUESTIONSAIRS ON ZQUESTIONS.ZQUESTIONID=ZQUESTIONSAIRS.ZQUESTIONID")
                     .AppendLine("INNER JOIN (SELECT ZQUESTIONID FROM ZQUESTIONSAIRS")
                     .AppendLine("WHERE ZAIRCRAFTID IN (" + string.Join(",", ids.Select(id => id.ToString()).ToArray().Distinct()) + ") AND ZANSWERTEXT <> '' ")
-                    .AppendLine("GROUP BY ZQUESTIONID, Length(ZANSWERTEXT) HAVING COUNT(*)=" + maxAircraftOption.QuestionCount + ") AS qryAirs")
+                    .AppendLine("GROUP BY ZQUESTIONID, Length(ZANSWERTEXT) HAVING COUNT(*)=" + firstAircraft.QuestionCount + ") AS qryAirs")
                     .AppendLine("ON ZQUESTIONS.ZQUESTIONID=qryAirs.ZQUESTIONID")
-                    .AppendLine(string.Format("WHERE ZQUESTIONSTESTS.ZTESTID={0} AND ZAIRCRAFTID={1}", session.Test.Id, maxAircraftOption.Id))
+                    .AppendLine(string.Format("WHERE ZQUESTIONSTESTS.ZTESTID={0} AND ZAIRCRAFTID={1}", session.Test.Id, firstAircraft.Id))
                     ;
             }
             // Получение остальных вопросов

@@ -8,13 +8,13 @@ namespace DrareVia.Core.Services
     {
         private ISettingsRepository settingsRepository;
 
-        private Dictionary<int, string> airplaneGroupsImageHolder;
+        private Dictionary<int, string> aircraftMenuImages;
 
         public MenuImageResolver(ISettingsRepository settingsRepository)
         {
             this.settingsRepository = settingsRepository;
 
-            this.airplaneGroupsImageHolder = new Dictionary<int, string>
+            this.aircraftMenuImages = new Dictionary<int, string>
             {
                 { 1, "MENU_PIPER_WARRIOR_II" },
                 { 2, "MENU_CESSNA_150" },
@@ -84,12 +84,12 @@ namespace DrareVia.Core.Services
                 return "MENU_TAILWHEEL";
             }
 
-            if (!this.airplaneGroupsImageHolder.ContainsKey(aircraftId))
+            if (!this.aircraftMenuImages.ContainsKey(aircraftId))
             {
                 return "MENU_CESSNA_150";
             }
 
-            return this.airplaneGroupsImageHolder[aircraftId];
+            return this.aircraftMenuImages[aircraftId];
         }
     }
 }

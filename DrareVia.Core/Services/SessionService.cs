@@ -167,14 +167,14 @@ namespace DrareVia.Core.Services
         {
             // A new id is used so the cloud copy sits beside the source row and never replaces it.
             var newSessionId = persistence.GetUniqueId();
-            var sesionResult = await GetSessionAsync(sessionId);
+            var sessionResult = await GetSessionAsync(sessionId);
 
-            if (sesionResult.IsFailure)
+            if (sessionResult.IsFailure)
             {
-                return Result.Fail<long>(sesionResult.Error);
+                return Result.Fail<long>(sessionResult.Error);
             }
 
-            var session = sesionResult.Value;
+            var session = sessionResult.Value;
             {
                 // Setting Synchronized marks the new row as a cloud session, so it appears in the
                 // cloud list and not in the local one.
@@ -227,8 +227,8 @@ namespace DrareVia.Core.Services
                 // that succeeds, so the two names never get out of step.
                 if (IsCloudSession(sessionId))
                 {
-                    var rsl = await sessionCloudService.RenameAsync(sessionId, name);
-                    return rsl.OnSuccess(() => RenameLocal(sessionId, name));
+                    var result = await sessionCloudService.RenameAsync(sessionId, name);
+                    return result.OnSuccess(() => RenameLocal(sessionId, name));
                 }
                 else
                 {
@@ -455,11 +455,11 @@ namespace DrareVia.Core.Services
 
                 if (session == null)
                 {
-                    var rslt = (await GetSessionFromCloudAsync(sessionId)).OnSuccess(s => session = s);
+                    var cloudResult = (await GetSessionFromCloudAsync(sessionId)).OnSuccess(s => session = s);
 
-                    if (rslt.IsFailure)
+                    if (cloudResult.IsFailure)
                     {
-                        return rslt;
+                        return cloudResult;
                     }
                 }
 

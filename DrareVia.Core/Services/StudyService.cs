@@ -298,12 +298,12 @@ namespace DrareVia.Core.Services
         /// </summary>
         private string ProccessStudyText(string studyText)
         {
-            Regex extraFieldsKnots = new Regex(@"\$([A-Z-0-9]+)\$", RegexOptions.Compiled);
+            Regex aircraftVariables = new Regex(@"\$([A-Z-0-9]+)\$", RegexOptions.Compiled);
             // Each pass replaces every copy of the first match found, so the loop ends once no
             // $NAME$ token is left.
-            while (extraFieldsKnots.IsMatch(studyText))
+            while (aircraftVariables.IsMatch(studyText))
             {
-                var current = extraFieldsKnots.Match(studyText).Value.ToString();
+                var current = aircraftVariables.Match(studyText).Value;
 
                 if (current == "$AIRCRAFT$")               
                     studyText = studyText.Replace(current, session.Aircraft.Name);
@@ -314,8 +314,8 @@ namespace DrareVia.Core.Services
            
             if (settingsRepository.AircraftType == AircraftType.Helicopter)
             {
-                Regex extraFields = new Regex(@"\%([A-Z-0-9]+)\%", RegexOptions.Compiled);
-                if (extraFields.IsMatch(studyText))
+                Regex directionWords = new Regex(@"\%([A-Z-0-9]+)\%", RegexOptions.Compiled);
+                if (directionWords.IsMatch(studyText))
                 {
                     if (session.RotationDirection == RotationDirection.CounterClockwise)
                     {

@@ -68,11 +68,11 @@ namespace DrareVia.Common.Desktop.Views
                         .AddParam("isAtLeastOneGroupUnlocked", unlockService.IsAtLeastOneGroupUnlocked)
                         .Run(this);
 
-            var isAppWindows = RRWindow.Instance.IsUpdateAvailable();
+            var isAppUpdateAvailable = RRWindow.Instance.IsUpdateAvailable();
 
             // If an app update exists, group installs wait for the user's answer. Yes starts the
             // app update and skips the pending group installs.
-            if (isAppWindows)
+            if (isAppUpdateAvailable)
             {
                 ConfirmAppUpdate();   
             }
@@ -196,7 +196,7 @@ namespace DrareVia.Common.Desktop.Views
         /// <summary>
         /// Nothing is shown for an unknown group or after cancellation.
         /// </summary>
-        private void UpdateGroupStatus(Group group, int currentGroup, int countGroups)
+        private void UpdateGroupStatus(Group group, int groupNumber, int countGroups)
         {
             if (group == null || (updateTask != null && updateTask.IsCancelled))
             {
@@ -204,10 +204,10 @@ namespace DrareVia.Common.Desktop.Views
             }
 
             var groupMessage = groupRepository.IsInstalled(group) ? "Updating" : "Installing";
-            var message = $"{groupMessage} {group.Name} group {currentGroup} of {countGroups}";
+            var message = $"{groupMessage} {group.Name} group {groupNumber} of {countGroups}";
             DSCallConfig.SetMethod("groupView_UpdateGroupStatus")
                         .AddParam("message", message)
-                        .AddParam("currentGroup", currentGroup)
+                        .AddParam("currentGroup", groupNumber)
                         .AddParam("countGroup", countGroups)
                         .Run(this);
         }

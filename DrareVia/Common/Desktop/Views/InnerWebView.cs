@@ -23,9 +23,9 @@ namespace DrareVia.Common.Desktop.Views
         /// <summary>
         /// The gateway URL is stored as given and handed to the page when it loads.
         /// </summary>
-        public InnerWebView(IDSWindowController wc, string pGatewayView) : base(wc)
+        public InnerWebView(IDSWindowController wc, string gatewayUrl) : base(wc)
         {
-            this.gatewayUrl = pGatewayView;
+            this.gatewayUrl = gatewayUrl;
             this.userSettingsRepository = TinyIoCContainer.Current.Resolve<IUserSettingsRepository>();
             this.accountService = TinyIoCContainer.Current.Resolve<IAccountService>();
             this.syncCloudService = TinyIoCContainer.Current.Resolve<ISyncCloudService>();
