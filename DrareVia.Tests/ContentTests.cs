@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 namespace DrareVia.Tests
 {
     /// <summary>
-    /// J3 unlock, J4 how to use, J5 select aircraft, J6 customize aircraft, J15 checklist.
+    /// Unlocking, how to use, selecting and customizing aircraft, and the pre-checkride checklist.
     /// </summary>
     [TestFixture]
     public class ContentTests : ProgramTest

@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 namespace DrareVia.Tests
 {
     /// <summary>
-    /// J10 save session, J11 load session, J12 cloud account, and the demo's refusals of the cloud.
+    /// Saving and loading sessions, the cloud account, and the demo's refusals of the cloud.
     /// </summary>
     [TestFixture]
     public class SessionTests : ProgramTest

@@ -14,7 +14,7 @@ using Newtonsoft.Json.Linq;
 namespace DrareVia.Tests
 {
     /// <summary>
-    /// J1 start, J2 demo prompt, J16 log out, J19 error reports, J20 page component, J21 system
+    /// The start, the demo prompt, logging out, error reports, the page component, system
     /// features, and the rule of marking the maker's messages as viewed.
     /// </summary>
     [TestFixture]

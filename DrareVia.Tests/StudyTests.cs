@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 namespace DrareVia.Tests
 {
     /// <summary>
-    /// J7 exam options, J8 study, J9 E6B calculator, J17 exit from a study session, and the rules
+    /// Exam options, studying, the E6B calculator, leaving a study session, and the rules
     /// these rest on: question filters, the demo's restriction, positions and answer modes.
     /// </summary>
     [TestFixture]

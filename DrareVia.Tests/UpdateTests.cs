@@ -16,7 +16,7 @@ using Newtonsoft.Json.Linq;
 namespace DrareVia.Tests
 {
     /// <summary>
-    /// J13 groups, J14 content updates, J18 the program's update check, and the update rules:
+    /// Groups, content updates, the program's update check, and the update rules:
     /// patches with removals, the up-to-date answer, and a group the server has no content for.
     /// </summary>
     [TestFixture]
