@@ -26,12 +26,12 @@ namespace DrareVia
 
 		public override string ApplicationName
         {
-            get { return String.Empty + "DrareVia"; }
+            get { return "DrareVia"; }
         }
 
         public override string ApplicationVersion
         {
-            get { return String.Empty + Assembly.GetExecutingAssembly().GetName().Version; }
+            get { return Assembly.GetExecutingAssembly().GetName().Version.ToString(); }
         }
 		
         public override string DataRootFolder

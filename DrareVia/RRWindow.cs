@@ -24,27 +24,27 @@ namespace DrareVia
 	/// </summary>
 	public class RRWindow : DSWindow
 	{
-		private static RRWindow gsWindow;
+		private static RRWindow instance;
 
 		ISettingCloudService settingCloudService;
 		IUserSettingsRepository userSettingsRepository;
 
 		/// <summary>
-		/// Throws if read before the constructor has assigned gsWindow.
+		/// Throws if read before the constructor has assigned instance.
 		/// </summary>
 		static public IDSWindowController ViewManager
 		{
-			get { return gsWindow.BaseWindow; }
+			get { return instance.BaseWindow; }
 		}
 
 		static public IDSFunctionalComponentCollection FunctionalComponents
 		{
-			get { return gsWindow.BaseWindow; }
+			get { return instance.BaseWindow; }
 		}
 
 		static public RRWindow Instance
 		{
-			get { return gsWindow; }
+			get { return instance; }
 		}
 
 		public RRWindow()
@@ -57,7 +57,7 @@ namespace DrareVia
 			// then.
 			new ApplicationHelper().StartUp();
 			
-			gsWindow = this;
+			instance = this;
 
 			Width = 1280;
 			Height = 900;
@@ -75,27 +75,23 @@ namespace DrareVia
 
 			// These three handlers only report exceptions; they do not stop the process from
 			// ending or the error from surfacing.
-			AppDomain.CurrentDomain.UnhandledException += 
-				new UnhandledExceptionEventHandler((object obj, UnhandledExceptionEventArgs args) => 
+			AppDomain.CurrentDomain.UnhandledException += (sender, args) =>
 				{
-					Exception exceptionObj = args?.ExceptionObject as Exception;
-					telemetryService?.Track(exceptionObj);
-				});
+					telemetryService?.Track(args?.ExceptionObject as Exception);
+				};
 
-			TaskScheduler.UnobservedTaskException +=
-				new EventHandler<UnobservedTaskExceptionEventArgs>((object sender, UnobservedTaskExceptionEventArgs args) => 
+			TaskScheduler.UnobservedTaskException += (sender, args) =>
 				{
 					telemetryService?.Track(args?.Exception);
-				});				
+				};
 
 			var appData = TinyIoCContainer.Current.Resolve<ApplicationData>();
 			Title = $"{appData.ApplicationName} {appData.ApplicationVersion}";
 
-			Application.ThreadException += 
-				new System.Threading.ThreadExceptionEventHandler((object obj, System.Threading.ThreadExceptionEventArgs args) => 
+			Application.ThreadException += (sender, args) =>
 				{
 					telemetryService?.Track(args?.Exception);
-				});
+				};
 
 			Icon = Resources.Icon;
 			// Runs inside the constructor, so the quick check can hold up window creation for up
@@ -118,15 +114,13 @@ namespace DrareVia
 		/// </summary>
 		private async void AppWindow_Closing(object sender, EventArgs e)
 		{
-			if(ViewManager.CurrentView is StudyQuestionView)
+			if(ViewManager.CurrentView is StudyQuestionView studyQuestionView)
 			{
-				((StudyQuestionView)ViewManager.CurrentView).ShowExitDialog();
+				studyQuestionView.ShowExitDialog();
 			}
 			else
 			{
-				var title = "DrareVia";
-
-				if(MessageBox.Show("Are you sure you want to exit this app?", title, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+				if(MessageBox.Show("Are you sure you want to exit this app?", "DrareVia", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 				{
 					// Settings are sent before Close so the progress dialog still has a view to
 					// show in.
@@ -166,9 +160,7 @@ namespace DrareVia
 			{
 				if (IsUpdateAvailable())
 				{
-					var title = "Software update";
-
-					if (System.Windows.Forms.MessageBox.Show("A new version of DrareVia is available. Would you like to download it now?", title, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+					if (MessageBox.Show("A new version of DrareVia is available. Would you like to download it now?", "Software update", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 						StartUpdate();
 				}
 			}

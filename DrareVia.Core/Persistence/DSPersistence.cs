@@ -117,15 +117,15 @@ namespace DrareVia.Core.Persistence
             {
                 policy.Execute(() =>
                 {
-                    using (var DB = new SQLite.SQLiteConnection(DbPath))
+                    using (var db = new SQLite.SQLiteConnection(DbPath))
                     {
                         // The whole batch commits or rolls back as one transaction; a retry reruns
                         // every statement from the start.
-                        DB.RunInTransaction(() =>
+                        db.RunInTransaction(() =>
                         {
                             foreach (string query in sqlQueryBatch)
                             {
-                                DB.Execute(query);
+                                db.Execute(query);
                             }
                         });
                     }
@@ -265,10 +265,8 @@ namespace DrareVia.Core.Persistence
         public long GetUniqueId()
         {
             // Format yields month, day, 24-hour hour, minutes, seconds and three fraction digits,
-            // e.g. 0315213045120 for 15 March 21:30:45.120. If parsing fails id becomes 0, not
-            // MinValue.
-            var id = Int64.MinValue;
-            Int64.TryParse(DateTime.Now.ToString("MMddHHmmssfff", CultureInfo.InvariantCulture), out id);
+            // e.g. 0315213045120 for 15 March 21:30:45.120. If parsing fails id becomes 0.
+            Int64.TryParse(DateTime.Now.ToString("MMddHHmmssfff", CultureInfo.InvariantCulture), out var id);
 
             // Two more digits hold a random number below 100, from one generator shared by all
             // calls, so it does not overlap the next millisecond's serial.

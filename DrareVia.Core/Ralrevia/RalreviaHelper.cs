@@ -256,8 +256,7 @@ namespace DrareVia.Core.Ralrevia
                     // Reversing the order would put a bare source into the text with no tag.
                     // Replace("software", "app") is case-sensitive, so "Software" is left as it
                     // is.
-                    string result = String.Empty;
-                    result = RalreviaHelper.TextConstants.ForName("HOWTOUSE")
+                    string result = RalreviaHelper.TextConstants.ForName("HOWTOUSE")
                         .Replace("{{HTMLHEADER}}", "<img src='{{HTMLHEADER}}' />")
                         .Replace("software", "app");
                     // If no text was found anywhere, the image pass is skipped and an empty string
@@ -285,8 +284,7 @@ namespace DrareVia.Core.Ralrevia
                     // This follows the same steps as HOWTOUSEHTML: wrap the header token in an img
                     // tag, then render embedded images. The text is read without ForName's fallback
                     // to the property of the same name, which is this one.
-                    string result = String.Empty;
-                    result = GetTextOrDefault("CHECKRIDECHECKLIST", String.Empty)
+                    string result = GetTextOrDefault("CHECKRIDECHECKLIST", String.Empty)
                         .Replace("{{HTMLHEADER}}", "<img src='{{HTMLHEADER}}' />")
                         .Replace("software", "app");
                     if (result != String.Empty)
@@ -1280,15 +1278,11 @@ namespace DrareVia.Core.Ralrevia
             {
                 if (m.Groups == null || m.Groups.Count < 2) continue;
 
-                int id = 0;
                 // The digits are matched by the regex, so parsing fails only when the number is
                 // too large for an int, such as {{X99999999999}}. That case and {{X0}} both end up
                 // with id 0 and are skipped here. The token is then left for the name pass below,
                 // which treats it as an image name like "X0".
-                if (int.TryParse(m.Groups[2].Value, out id) == false)
-                {
-                    id = 0;
-                }
+                int.TryParse(m.Groups[2].Value, out var id);
 
                 if (id != 0)
                 {

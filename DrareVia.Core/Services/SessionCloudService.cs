@@ -78,7 +78,7 @@ namespace DrareVia.Core.Services
                     }
                     return Result.Ok("OK");
                 },
-                data) as Result;
+                data);
         }
 
         public async Task<Result> DeleteAsync(long sessionId)
@@ -97,7 +97,7 @@ namespace DrareVia.Core.Services
                     }
                     return Result.Ok("OK");
                 },
-                data) as Result;
+                data);
         }
 
 
@@ -214,7 +214,7 @@ namespace DrareVia.Core.Services
             {
                 // Upper-casing makes the match against sessionTableNames case-insensitive, so a
                 // table stored as "session" is kept rather than dropped.
-                string tableName = (table["tbl_name"].ToString()).ToUpperInvariant();
+                string tableName = table["tbl_name"].ToString().ToUpperInvariant();
                 if (!sessionTableNames.Contains(tableName))
                 {
                     // Table names are upper-cased and embedded double quotes are doubled, so any
@@ -279,18 +279,16 @@ namespace DrareVia.Core.Services
 
         private async Task<Result> UploadSessionAsync(string filePath)
         {
-            {
-                return await apiCloudService.CallApiAsync(filePath, CloudAction.CopyToCloud,
-                    response =>
+            return await apiCloudService.CallApiAsync(filePath, CloudAction.CopyToCloud,
+                response =>
+                {
+                    // Process response
+                    if (response.StatusCode != System.Net.HttpStatusCode.OK)
                     {
-                        // Process response
-                        if (response.StatusCode != System.Net.HttpStatusCode.OK)
-                        {
-                            return Result.Fail<string>(Task.Run(async () => await response?.Content?.ReadAsStringAsync()).Result);
-                        }
-                        return Result.Ok("OK");
-                    }) as Result;
-            }
+                        return Result.Fail<string>(Task.Run(async () => await response?.Content?.ReadAsStringAsync()).Result);
+                    }
+                    return Result.Ok("OK");
+                });
         }
 
         private Result<IEnumerable<SessionViewModel>> GetSessionsList()
@@ -308,7 +306,7 @@ namespace DrareVia.Core.Services
                         return Result.Ok(Task.Run(async () => await response.Content.ReadAsStringAsync()).Result);
                     }
                     return Result.Fail<string>(Task.Run(async () => await response?.Content?.ReadAsStringAsync()).Result);
-                }, (Dictionary<string, string>)null);
+                });
             // A failed list call passes its error through unchanged instead of trying to parse the
             // body as JSON.
             if (result.IsFailure) { return Result.Fail<IEnumerable<SessionViewModel>>(result.Error); }

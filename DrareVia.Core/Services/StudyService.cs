@@ -356,10 +356,7 @@ namespace DrareVia.Core.Services
         
         public string GetReportUrl()
         {
-            string device = string.Empty;
-            device = "win";
-
-            return string.Format(@"http://www.studyprep.example/Ralrevia/issue.asp?qid={0}&PROGNAME=DrareVia&device={1}", CurrentQuestion.Id, device);
+            return string.Format(@"http://www.studyprep.example/Ralrevia/issue.asp?qid={0}&PROGNAME=DrareVia&device=win", CurrentQuestion.Id);
         }
 
         /// <summary>

@@ -32,13 +32,13 @@ namespace DrareVia.Core.Network.Update
         private void UpdateDb()
         {
             var tableNamesList = GetTableNamesList();
-            long currentStep = 1;
+            var currentStep = 1;
             var numberOfSteps = tableNamesList.Count;
 
             foreach (var item in tableNamesList)
             {
                 var tableName = Convert.ToString(item["tbl_name"]);
-                UpdateTable(tableName, (int)currentStep++, (int)numberOfSteps);
+                UpdateTable(tableName, currentStep++, numberOfSteps);
             }
         }
 
@@ -64,11 +64,8 @@ namespace DrareVia.Core.Network.Update
 
                     for (int index = 0; index < record.Count; index++)
                     {
-                        var questionsMark = "?";
-                        questionMarks.Add(questionsMark);
-
-                        var value = record.ElementAt(index).Value;
-                        values.Add(value);
+                        questionMarks.Add("?");
+                        values.Add(record.ElementAt(index).Value);
                     }
 
                     var sqlCommand = $"INSERT OR REPLACE INTO {quotedTableName} VALUES ({string.Join(",", questionMarks)})";

@@ -299,8 +299,7 @@ namespace DrareVia.Common.Desktop.Views
         private string GetMessageForQuickUpdate(IEnumerable<int> ids)
         {
             var groups = groupRepository.GetList(ids);
-            var message = TextConstants.UPDATE_CONFIRMATION_MESSAGE + " <br/><br/>  " + String.Join("", groups.Select(x => "<div>" + x.Name + "</div>"));
-            return message;
+            return TextConstants.UPDATE_CONFIRMATION_MESSAGE + " <br/><br/>  " + String.Join("", groups.Select(x => "<div>" + x.Name + "</div>"));
         }
         #endregion
 
