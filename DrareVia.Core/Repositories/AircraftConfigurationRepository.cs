@@ -140,10 +140,10 @@ namespace DrareVia.Core.Repositories
 
             // Booleans and Speed are stored as "1" or "0", the same form that
             // GetConfigurationForAircraftId parses back.
-            if (value is bool)
-                dbValue = (bool)value ? "1" : "0";
-            else if (value is Speed)
-                dbValue = (int)value == (int)Speed.Knots ? "1" : "0";
+            if (value is bool isSet)
+                dbValue = isSet ? "1" : "0";
+            else if (value is Speed speed)
+                dbValue = speed == Speed.Knots ? "1" : "0";
             else
                 dbValue = value.ToString().Replace("'", "''");
 

@@ -68,9 +68,9 @@ namespace DrareVia.Core.Repositories
 
 		public void SetComplexityForQuestionId(int questionId, QuestionComplexity complexity)
 		{
-			// Zero clears the rating. Other values are inserted without removing an earlier row,
+			// Neutral clears the rating. Other values are inserted without removing an earlier row,
 			// so a second rating on the same question depends on the table's constraints.
-			if (complexity == 0)
+			if (complexity == QuestionComplexity.Neutral)
 			{
 				persistence.Context["USER"].ExecuteNonQuery("DELETE FROM COMPLEXITY WHERE QUESTIONID=?", questionId);
 			}

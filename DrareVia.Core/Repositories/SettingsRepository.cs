@@ -75,7 +75,7 @@ namespace DrareVia.Core.Repositories
             {
                 if (versionId == null)
                     versionId = GetSettingValue("AppVersionID", 0, "_DEFAULT_");
-                return (int)versionId;
+                return versionId.Value;
             }
         }
 
